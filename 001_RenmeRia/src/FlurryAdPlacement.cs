@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum FlurryAdPlacement
+{
+	BannerBottom,
+	BannerTop,
+	FullScreen
+}

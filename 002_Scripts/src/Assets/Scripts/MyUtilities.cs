@@ -1,0 +1,125 @@
+using System.IO;
+using Assets.Scripts.Level.Unity;
+using UnityEngine;
+
+namespace Assets.Scripts
+{
+	public static class MyUtilities
+	{
+		public static void SetAlpha(PreAllocatedGameObject footprint, float alpha)
+		{
+			Renderer renderer = footprint.Renderer;
+
+			Color color = renderer.sharedMaterial.color;
+			renderer.sharedMaterial.color = new Color(color.r, color.g, color.b, alpha);
+		}
+
+		public static void SetAlpha(GUITexture guiTexture, float alpha)
+		{
+			Color color = guiTexture.color;
+			guiTexture.color = new Color(color.r, color.g, color.b, alpha);
+		}
+
+		public static void ModifyAlpha(PreAllocatedGameObject footprint, float alphaModifier)
+		{
+			Renderer renderer = footprint.Renderer;
+
+			Color color = renderer.material.color;
+			renderer.material.color = new Color(color.r, color.g, color.b, color.a + alphaModifier);
+		}
+
+		public static Transform FindChildTransform(Transform transform, string nodeName)
+		{
+			for (int i = 0; i < transform.GetChildCount(); i++)
+			{
+				Transform child = transform.GetChild(i);
+				if (child.name == nodeName)
+				{
+					return child;
+				}
+			}
+			return null;
+		}
+
+		public static string MinutesAndSecondsString(int currentAnimatingSeconds)
+		{
+			int minutes = currentAnimatingSeconds / 60;
+			int seconds = currentAnimatingSeconds % 60;
+
+			if (minutes > 9)
+			{
+				minutes = 9;
+				seconds = 59;
+			}
+
+			return minutes.ToString("0") + ":" + seconds.ToString("00");
+		}
+	}
+
+	public static class PlayerPrefConstants
+	{
+		public const string SFX_ENABLED = "SfxEnabled";
+		public const string MUSIC_ENABLED = "MusicEnabled";
+
+		public const string FIRST_WORLD_STARS_COLLECTED = "World01StarsCollected";
+		public const string WORLD_INDEX = "World{0}Index";//WorldIndex World1Index
+		public const string CURRENT_WORLD = "CurrentWorld";
+		public const string HAS_SEEN_HINTS = "HasSeenHints";
+
+		public const string ACHIEVEMENTS = "Achievements";
+		public const string UNREPORTED_LEADERBOARD_SCORES = "ULBS";
+
+		public static int GetIntOrDefault(string name, int defaultValue)
+		{
+			if (PlayerPrefs.HasKey(name))
+			{
+				return PlayerPrefs.GetInt(name);
+			}
+			else
+			{
+				return defaultValue;
+			}
+		}
+
+		public static void SetInt(string name, int value)
+		{
+			PlayerPrefs.SetInt(name, value);
+		}
+
+		public static string GetStringOrDefault(string name, string defaultValue)
+		{
+			if (PlayerPrefs.HasKey(name))
+			{
+				return PlayerPrefs.GetString(name);
+			}
+			else
+			{
+				return defaultValue;
+			}
+		}
+
+		public static void SetString(string name, string value)
+		{
+			PlayerPrefs.SetString(name, value);
+		}
+	}
+
+	public static class ScreenShot
+	{
+		public static void TakeScreenshot(string filename, int width, int height, Camera camera)
+		{
+			string fileName = string.Format("{0}/" + filename + ".png", Application.dataPath);
+			RenderTexture originalRenderTexture = new RenderTexture(width, height, 24);
+			camera.targetTexture = originalRenderTexture;
+			Texture2D screenShot2 = new Texture2D(width, height, TextureFormat.RGB24, false);
+			camera.Render();
+			RenderTexture.active = originalRenderTexture;
+			screenShot2.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+			camera.targetTexture = null;
+			RenderTexture.active = null;
+			Object.Destroy(originalRenderTexture);
+			byte[] bytes2 = screenShot2.EncodeToPNG();
+			File.WriteAllBytes(fileName, bytes2);
+		}
+	}
+}

@@ -1,0 +1,69 @@
+using Box2DX.Common;
+
+namespace Assets.Scripts.SimpleCollision
+{
+    public static class LineLineSolvers
+    {
+        public static bool IsColliding(Vec2 line1Start, Vec2 line1End, Vec2 line2Start, Vec2 line2End)
+        {
+            Vec2 line1Dir = line1End - line1Start;
+            Vec2 line2Dir = line2End - line2Start;
+
+            float denominator = Vec2.Cross(line1Dir, line2Dir);
+
+            if (denominator == 0)
+                return false;
+
+            float numerator = Vec2.Cross(line2Start - line1Start, line1Dir);
+
+            if (numerator == 0) //Touching, but not colliding, i.e. lines at T-junction.
+                return false;
+
+            float cx = Vec2.Cross(line2Start - line1Start, line2Dir);
+            float ax = numerator / denominator;
+            float bx = cx / denominator;
+
+            if (bx >= 0 && bx <= 1.0f &&
+                ax >= 0 && ax <= 1.0f)
+                return true;
+
+            return false;
+        }
+
+        public static bool IsColliding(Vec2 line1Start, Vec2 line1End, Vec2 line2Start, Vec2 line2End, out Vec2 line1Intersection)
+        {
+            Vec2 line1Dir = line1End - line1Start;
+            Vec2 line2Dir = line2End - line2Start;
+
+            float denominator = Vec2.Cross(line1Dir, line2Dir);
+
+            if (denominator == 0)
+            {
+                line1Intersection = new Vec2(0, 0);
+                return false;
+            }
+
+            float numerator = Vec2.Cross(line2Start - line1Start, line1Dir);
+
+            if (numerator == 0)
+            {
+                line1Intersection = new Vec2(0, 0);
+                return false;
+            }
+
+            float cx = Vec2.Cross(line2Start - line1Start, line2Dir);
+            float ax = numerator / denominator;
+            float bx = cx / denominator;
+
+            if (bx >= 0 && bx <= 1.0f &&
+                ax >= 0 && ax <= 1.0f)
+            {
+                line1Intersection = line1Start + (line1Dir * bx);
+                return true;
+            }
+
+            line1Intersection = new Vec2(0, 0);
+            return false;
+        }
+    }
+}

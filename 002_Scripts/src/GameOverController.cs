@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class GameOverController : Assets.Scripts.UI.Controllers.IScreenController
+{
+	public void EnteringScreen(MasterController baseController)
+	{
+
+	}
+
+	public void ExitingScreen(MasterController baseController)
+	{
+
+	}
+
+	public void OnLoad(MasterController baseController)
+	{
+		var guiPackage = baseController.LoadGuiPackage("GameOver");
+		baseController.ProcessGuiPackage(baseController.GameOverComponents, guiPackage);
+		baseController.AddOnUiLoadedCallback(() =>
+		{
+			MasterController.MoveOffScreen(baseController.GameOverComponents);
+		});
+	}
+	public void OnExit(MasterController baseController) { }
+	public bool SupportsDragging { get { return false; } }
+	public void OnMouseDrag(MasterController baseController, float xDragThisFrame) { }
+	public void OnMouseDragStart(MasterController baseController) { }
+	public void OnMouseDragStop(MasterController baseController) { }
+	public void Update(MasterController baseController) { }
+	public void UpdateAnimatingOn(MasterController baseController) { }
+	public void OnShake(MasterController baseController) { }
+	public void OnNewLevelLoaded(MasterController masterController) { }
+	public void HideScreen(MasterController masterController) { }    
+}

@@ -1,0 +1,12 @@
+public class GoToNextLevel : MyButton
+{
+    public GoToNextLevel()
+        :
+        base(true)
+    {}
+
+    protected override void OnClickConcrete(MasterController controller)
+    {
+        controller.LoadNextLevel();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class StaticColliderCircleProperties : MonoBehaviour
+{
+
+  public float Radius;
+  public float Restitution;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class StaticColliderRectangleProperties : MonoBehaviour
+{
+
+  public float Restitution;
+}
