@@ -1,0 +1,79 @@
+using Assets.Scripts.SimpleCollision;
+using Assets.Scripts.UI;
+using Box2DX.Common;
+using Xunit;
+
+namespace Game.Tests
+{
+    // the solvers and polygon rules that the fence cuts and the bounces rest on
+    public class CollisionTests
+    {
+        [Fact]
+        public void CirclesHeadingTogetherCollideAndSwapVelocities()
+        {
+            var a = new MovingCircle(new Vec2(0, 0), new Vec2(1, 0), 1f, 1f, 1f);
+            var b = new MovingCircle(new Vec2(2.5f, 0), new Vec2(-1, 0), 1f, 1f, 1f);
+            a.Update(0.5f);
+            b.Update(0.5f);
+            Vec2 collision;
+            Assert.True(CircleCircleSolvers.Collide(a, b, out collision));
+            Assert.True(a.NewVelocity.X < 0);
+            Assert.True(b.NewVelocity.X > 0);
+        }
+
+        [Fact]
+        public void CirclesMovingApartDoNotCollide()
+        {
+            var a = new MovingCircle(new Vec2(0, 0), new Vec2(-1, 0), 1f, 1f, 1f);
+            var b = new MovingCircle(new Vec2(1.5f, 0), new Vec2(1, 0), 1f, 1f, 1f);
+            a.Update(0.1f);
+            b.Update(0.1f);
+            Vec2 collision;
+            Assert.False(CircleCircleSolvers.Collide(a, b, out collision));
+        }
+
+        [Fact]
+        public void CrossingLinesIntersectAtTheCrossingPoint()
+        {
+            Vec2 hit;
+            Assert.True(LineLineSolvers.IsColliding(new Vec2(-1, 0), new Vec2(1, 0), new Vec2(0, -1), new Vec2(0, 1), out hit));
+            Assert.Equal(0f, hit.X, 4);
+            Assert.Equal(0f, hit.Y, 4);
+            Assert.False(LineLineSolvers.IsColliding(new Vec2(-1, 0), new Vec2(1, 0), new Vec2(-1, 1), new Vec2(1, 1)));
+            Assert.False(LineLineSolvers.IsColliding(new Vec2(-1, 0), new Vec2(1, 0), new Vec2(2, -1), new Vec2(2, 1)));
+        }
+
+        [Fact]
+        public void PointInConvexPolygonNeedsEveryEdgeToHaveItOnTheLeft()
+        {
+            var square = new[]
+            {
+                CollisionLine.Create(new Vec2(0, 0), new Vec2(2, 0)),
+                CollisionLine.Create(new Vec2(2, 0), new Vec2(2, 2)),
+                CollisionLine.Create(new Vec2(2, 2), new Vec2(0, 2)),
+                CollisionLine.Create(new Vec2(0, 2), new Vec2(0, 0)),
+            };
+            Assert.True(CollisionLine.IsPointInConvexPolygon(new Vec2(1, 1), square, 4));
+            Assert.False(CollisionLine.IsPointInConvexPolygon(new Vec2(3, 1), square, 4));
+        }
+
+        [Fact]
+        public void LineTransformRoundTripsBetweenLocalAndGlobal()
+        {
+            var line = CollisionLine.Create(new Vec2(1, 1), new Vec2(1, 5));
+            Vec2 local = line.GetLocal(new Vec2(2, 3));
+            Vec2 back = line.GetGlobal(local);
+            Assert.Equal(2f, back.X, 4);
+            Assert.Equal(3f, back.Y, 4);
+            Assert.Equal(4f, line.LineLength, 4);
+        }
+
+        [Fact]
+        public void CcwSorterOrdersPointsAnticlockwiseAroundTheCentre()
+        {
+            var sorter = new TriangleCcwSorter { Centre = new Vec2(0, 0) };
+            Assert.True(sorter.Compare(new Vec2(1, 0.1f), new Vec2(0.1f, 1)) < 0);
+            Assert.True(sorter.Compare(new Vec2(0.1f, 1), new Vec2(1, 0.1f)) > 0);
+        }
+    }
+}
