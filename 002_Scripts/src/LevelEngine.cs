@@ -326,7 +326,7 @@ public class LevelEngine : IGameEventListener
 
   private void AddScenery( PrefabData scenery )
   {
-    GameObject go = scenery.CreateInstance("Scenery", worldSpace: false);
+    GameObject go = scenery.CreateInstance("Scenery", convertToWorldSpace: false);
 
     // Going to assume that localised materials are never going to be under a tutorial disappearing object
     LocalisedMaterial[] localisedMaterials = go.GetComponentsInChildren<LocalisedMaterial>();

@@ -726,7 +726,6 @@ public class MasterController : MonoBehaviour
         if (isShaking && m_TimeOfLastShake < Time.time - MIN_SECONDS_BETWEEN_SHAKES)
         {
             m_TimeOfLastShake = Time.time;
-            controller.OnShake(this);
             OnShake();
         }
 
@@ -1538,6 +1537,16 @@ public class MasterController : MonoBehaviour
     public void OnRosetteInPlace()
     {
         m_GameWonController.OnRosetteInPlace(this);
+    }
+
+    public void OnNewLevelSelected()
+    {
+        m_LevelSelectController[GetCurrentWorld()].OnNewLevelSelected(this);
+    }
+
+    public void OnNewWorldSelected()
+    {
+        m_WorldSelectController.OnNewWorldSelected(this);
     }
 
     public void OnReloadLevel()

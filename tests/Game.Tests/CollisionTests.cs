@@ -43,6 +43,37 @@ namespace Game.Tests
             Assert.False(LineLineSolvers.IsColliding(new Vec2(-1, 0), new Vec2(1, 0), new Vec2(2, -1), new Vec2(2, 1)));
         }
 
+        // a fence line from (0,0) to (10,0): its front is the +Y side
+        [Fact]
+        public void EdgeBouncesACircleComingAtItsFrontButLetsOneFromBehindThrough()
+        {
+            var line = CollisionLine.Create(new Vec2(0, 0), new Vec2(10, 0));
+            var front = new MovingCircle(new Vec2(5, 2), new Vec2(0, -4), 1f, 1f, 1f);
+            front.Update(0.5f);
+            Assert.True(EdgeCircleSolvers.Collide(line, front));
+            Assert.Equal(4f, front.NewVelocity.Y, 4);
+            Assert.Equal(front.Position, front.NewPosition);
+
+            var behind = new MovingCircle(new Vec2(5, -2), new Vec2(0, 4), 1f, 1f, 1f);
+            behind.Update(0.5f);
+            Assert.False(EdgeCircleSolvers.Collide(line, behind));
+        }
+
+        [Fact]
+        public void EdgeEndCatchesACircleReachingTheCornerButNotOnePassingBeyond()
+        {
+            var line = CollisionLine.Create(new Vec2(0, 0), new Vec2(10, 0));
+            var corner = new MovingCircle(new Vec2(10.5f, 2), new Vec2(0, -4), 1f, 1f, 1f);
+            corner.Update(0.5f);
+            Assert.True(EdgeCircleSolvers.Collide(line, corner));
+            Assert.True(corner.NewVelocity.Y > 0);
+
+            var beyond = new MovingCircle(new Vec2(12, 2), new Vec2(0, -4), 1f, 1f, 1f);
+            beyond.Update(0.5f);
+            Assert.False(EdgeCircleSolvers.Collide(line, beyond));
+            Assert.False(EdgeCircleSolvers.IsColliding(line, beyond));
+        }
+
         [Fact]
         public void PointInConvexPolygonNeedsEveryEdgeToHaveItOnTheLeft()
         {

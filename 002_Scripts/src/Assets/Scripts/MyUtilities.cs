@@ -14,7 +14,7 @@ namespace Assets.Scripts
 			renderer.sharedMaterial.color = new Color(color.r, color.g, color.b, alpha);
 		}
 
-		public static void SetAlpha(GUITexture guiTexture, float alpha)
+		public static void SetAlpha(this GUITexture guiTexture, float alpha)
 		{
 			Color color = guiTexture.color;
 			guiTexture.color = new Color(color.r, color.g, color.b, alpha);
@@ -28,7 +28,7 @@ namespace Assets.Scripts
 			renderer.material.color = new Color(color.r, color.g, color.b, color.a + alphaModifier);
 		}
 
-		public static Transform FindChildTransform(Transform transform, string nodeName)
+		public static Transform FindChildTransform(this Transform transform, string nodeName)
 		{
 			for (int i = 0; i < transform.GetChildCount(); i++)
 			{
@@ -41,7 +41,7 @@ namespace Assets.Scripts
 			return null;
 		}
 
-		public static string MinutesAndSecondsString(int currentAnimatingSeconds)
+		public static string MinutesAndSecondsString(this int currentAnimatingSeconds)
 		{
 			int minutes = currentAnimatingSeconds / 60;
 			int seconds = currentAnimatingSeconds % 60;
@@ -53,6 +53,34 @@ namespace Assets.Scripts
 			}
 
 			return minutes.ToString("0") + ":" + seconds.ToString("00");
+		}
+
+		// the nearest point ahead of the ray's origin where it meets the sphere centred on the origin
+		public static bool RaySphereIntersect(Vector3 rayOrigin, Vector3 rayDirection, float radius, out Vector3 hit)
+		{
+			hit = Vector3.zero;
+			float a = Vector3.Dot(rayDirection, rayDirection);
+			float b = 2f * Vector3.Dot(rayOrigin, rayDirection);
+			float c = Vector3.Dot(rayOrigin, rayOrigin) - radius * radius;
+			float discriminant = b * b - 4f * a * c;
+			if (discriminant < 0f)
+			{
+				return false;
+			}
+
+			float root = Mathf.Sqrt(discriminant);
+			float t = (-b - root) / (2f * a);
+			if (t < 0f)
+			{
+				t = (-b + root) / (2f * a);
+			}
+			if (t < 0f)
+			{
+				return false;
+			}
+
+			hit = rayOrigin + rayDirection * t;
+			return true;
 		}
 	}
 
@@ -86,7 +114,7 @@ namespace Assets.Scripts
 			PlayerPrefs.SetInt(name, value);
 		}
 
-		public static string GetStringOrDefault(string name, string defaultValue)
+		public static string GetStringOrDefault(string name, string defaultValue = null)
 		{
 			if (PlayerPrefs.HasKey(name))
 			{

@@ -15,6 +15,17 @@ namespace Assets.Scripts
    bw.Write(vector.z);
   }
 
+  public static void Serialise(this Vec2 vector, BinaryWriter bw)
+  {
+   bw.Write(vector.X);
+   bw.Write(vector.Y);
+  }
+
+  public static bool EqualWithTolerance(this Vec2 lhs, Vec2 rhs, float tolerance = Level.Game.MyCollision.EPSILON)
+  {
+   return Mathf.Abs(lhs.X - rhs.X) < tolerance && Mathf.Abs(lhs.Y - rhs.Y) < tolerance;
+  }
+
   public static Vector3 ReadVector3(this BinaryReader br)
   {
    return new Vector3(br.ReadSingle(), br.ReadSingle(), br.ReadSingle());
@@ -104,7 +115,7 @@ namespace Assets.Scripts
    return Quaternion.Euler(0, yRot, 0);
   }
 
-  public static GameObject GetOrCreateNode (string name)
+  public static GameObject GetOrCreateNode (this string name)
   {
    GameObject parent = GameObject.Find(name);
    if (parent == null)
@@ -112,7 +123,7 @@ namespace Assets.Scripts
    return parent;
   }
 
-  public static GameObject InstantiateAsChild (string parentName, UnityEngine.Object obj)
+  public static GameObject InstantiateAsChild (this string parentName, UnityEngine.Object obj)
   {
    GameObject parent = GetOrCreateNode(parentName);
    GameObject child = UnityEngine.Object.Instantiate(obj) as GameObject;

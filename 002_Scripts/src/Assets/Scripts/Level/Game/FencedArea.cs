@@ -464,7 +464,7 @@ namespace Assets.Scripts.Level.Game
             m_AreaState = AreaStateEnum.Complete;
             foreach (var fenceLine in m_FenceLines)
             {
-                if (stopType == MovingObject.StopMovementType.Normal)
+                if (stopType == MovingObject.StopMovementType.GoalComplete)
                 {
                     fenceLine.OnInsideCompletedGoalArea(goalArea);
                 }

@@ -9,6 +9,7 @@ namespace Assets.Scripts.Level.Game
     using Assets.Scripts.SimpleCollision;
     using Box2DX.Common;
     using UnityEngine;
+    using Math = System.Math;
 
     public class FencedLevel : IFencedLevel
     {

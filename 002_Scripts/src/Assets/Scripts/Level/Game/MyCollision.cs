@@ -31,7 +31,7 @@ namespace Assets.Scripts.Level.Game
             return true;
         }
 
-        public static bool IsPointOnLine(Vec2 lineStart, Vec2 lineEnd, Vec2 point, float tolerance)
+        public static bool IsPointOnLine(Vec2 lineStart, Vec2 lineEnd, Vec2 point, float tolerance = EPSILON)
         {
             Vec2 a = point;
             Vec2 b = lineStart;

@@ -5,6 +5,7 @@ using Assets.Scripts.SimpleCollision;
 using Box2DX.Common;
 using UnityEngine;
 using GoalArea = Assets.Scripts.Level.Game.GoalArea;
+using Math = System.Math;
 
 namespace Assets.Scripts.Level.Unity
 {

@@ -5,6 +5,7 @@ using Assets.Scripts.Level.Types;
 using Assets.Scripts.Level.Unity.Animals;
 using Box2DX.Common;
 using UnityEngine;
+using Math = System.Math;
 
 namespace Assets.Scripts.Level.Unity
 {

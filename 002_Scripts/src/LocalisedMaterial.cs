@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// marks an object whose texture is swapped for the current locale's (<Locale>_<name>)
+public class LocalisedMaterial : MonoBehaviour
+{
+}
