@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's value types (UnityEngine.Vector2, Vector3, Quaternion, Mathf, Color, Rect):
+// Stand-in for the Unity engine's value types (UnityEngine.Vector2, Vector3, Quaternion, Mathf, Color, Rect,
+// Ray, Plane, Matrix4x4):
 // the members the game's scripts call, with real maths.
 using System;
 
@@ -230,5 +231,75 @@ namespace UnityEngine
         }
 
         public override string ToString() { return "(x:" + x.ToString("0.##") + ", y:" + y.ToString("0.##") + ", width:" + width.ToString("0.##") + ", height:" + height.ToString("0.##") + ")"; }
+    }
+    public struct Ray
+    {
+        private Vector3 m_Origin;
+        private Vector3 m_Direction;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            m_Origin = origin;
+            m_Direction = direction.normalized;
+        }
+
+        public Vector3 origin { get { return m_Origin; } }
+        public Vector3 direction { get { return m_Direction; } }
+        public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
+    }
+
+    // Unity's convention: Dot(normal, p) + distance == 0 for points p on the plane
+    public struct Plane
+    {
+        public Vector3 normal;
+        public float distance;
+
+        public Plane(Vector3 inNormal, Vector3 inPoint)
+        {
+            normal = inNormal.normalized;
+            distance = -Vector3.Dot(normal, inPoint);
+        }
+
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float along = Vector3.Dot(ray.direction, normal);
+            float toPlane = -Vector3.Dot(ray.origin, normal) - distance;
+            if (Math.Abs(along) < 1E-06f)
+            {
+                enter = 0f;
+                return false;
+            }
+            enter = toPlane / along;
+            return enter > 0f;
+        }
+    }
+
+    public struct Matrix4x4
+    {
+        internal float[] m; // row major, null means identity
+
+        internal static Matrix4x4 TRS(Vector3 t, Quaternion r, Vector3 s)
+        {
+            Vector3 ax = r * new Vector3(s.x, 0f, 0f), ay = r * new Vector3(0f, s.y, 0f), az = r * new Vector3(0f, 0f, s.z);
+            return new Matrix4x4 { m = new[] { ax.x, ay.x, az.x, t.x, ax.y, ay.y, az.y, t.y, ax.z, ay.z, az.z, t.z, 0f, 0f, 0f, 1f } };
+        }
+
+        private float this[int row, int col] { get { return m == null ? (row == col ? 1f : 0f) : m[row * 4 + col]; } }
+
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        {
+            var r = new float[16];
+            for (int i = 0; i < 4; i++)
+                for (int j = 0; j < 4; j++)
+                    r[i * 4 + j] = a[i, 0] * b[0, j] + a[i, 1] * b[1, j] + a[i, 2] * b[2, j] + a[i, 3] * b[3, j];
+            return new Matrix4x4 { m = r };
+        }
+
+        internal Vector3 MultiplyPoint3x4(Vector3 p)
+        {
+            return new Vector3(this[0, 0] * p.x + this[0, 1] * p.y + this[0, 2] * p.z + this[0, 3],
+                this[1, 0] * p.x + this[1, 1] * p.y + this[1, 2] * p.z + this[1, 3],
+                this[2, 0] * p.x + this[2, 1] * p.y + this[2, 2] * p.z + this[2, 3]);
+        }
     }
 }
