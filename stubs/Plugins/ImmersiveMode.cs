@@ -1,10 +1,15 @@
 // Stand-in for the Android immersive-mode plug-in (ImmersiveMode, global namespace): remembers whether the current
-// activity has been registered; Clear forgets it.
+// activity has been registered; Clear, or a reset of the device, forgets it.
 using UnityEngine;
 
 public class ImmersiveMode
 {
     private static bool s_ActivityAdded;
+
+    static ImmersiveMode()
+    {
+        StandIn.Device.Resetting += () => s_ActivityAdded = false;
+    }
 
     public static bool ContainsCurrentActivity()
     {

@@ -1,7 +1,8 @@
 // Stand-in for the Google Play Games plug-in (GooglePlayGames.PlayGamesPlatform, and the GooglePlayGames.BasicApi
 // namespace the scripts import): a plain sign-in service on this machine. Activate makes it Social.Active; the local
 // player (the machine's user name) signs in at once; achievement progress and scores are logged and kept in memory
-// while signed in, and LoadAchievements answers the achievements reported so far; the native UIs log that they opened.
+// while signed in, and LoadAchievements answers the achievements reported so far; the native UIs log that they
+// opened. A reset of the device drops the player and what was reported.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,6 +19,11 @@ namespace GooglePlayGames
         private readonly LocalUser m_LocalUser = new LocalUser();
         private readonly Dictionary<string, double> m_Progress = new Dictionary<string, double>();
         private readonly Dictionary<string, long> m_Scores = new Dictionary<string, long>();
+
+        static PlayGamesPlatform()
+        {
+            StandIn.Device.Resetting += () => s_Instance = null;
+        }
 
         public static bool DebugLogEnabled { get; set; }
 

@@ -1,6 +1,7 @@
 // Stand-in for Unity's social API: UnityEngine.Social, which forwards to the active platform (Social.Active, set by
-// GooglePlayGames.PlayGamesPlatform.Activate), the UnityEngine.SocialPlatforms interfaces the scripts reach
-// (ISocialPlatform, ILocalUser, IAchievement), and UnityEngine.SocialPlatforms.GameCenter.GameCenterPlatform.
+// GooglePlayGames.PlayGamesPlatform.Activate and cleared by a reset of the device), the UnityEngine.SocialPlatforms
+// interfaces the scripts reach (ISocialPlatform, ILocalUser, IAchievement), and
+// UnityEngine.SocialPlatforms.GameCenter.GameCenterPlatform.
 using System;
 using UnityEngine.SocialPlatforms;
 
@@ -8,6 +9,11 @@ namespace UnityEngine
 {
     public static class Social
     {
+        static Social()
+        {
+            StandIn.Device.Resetting += () => Active = null;
+        }
+
         public static ISocialPlatform Active { get; set; }
 
         public static ILocalUser localUser
