@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Assets.Scripts.Level.Game;
 using Assets.Scripts.SimpleCollision;
 using Assets.Scripts.UI;
 using Box2DX.Common;
@@ -86,6 +88,43 @@ namespace Game.Tests
             };
             Assert.True(CollisionLine.IsPointInConvexPolygon(new Vec2(1, 1), square, 4));
             Assert.False(CollisionLine.IsPointInConvexPolygon(new Vec2(3, 1), square, 4));
+        }
+
+        // the goal areas' rule: the closing edge counts too, and a point on an edge is inside
+        [Fact]
+        public void ConvexPolyContainsPointsLeftOfEveryEdgeIncludingTheClosingOne()
+        {
+            var square = new[] { new Vec2(0, 0), new Vec2(2, 0), new Vec2(2, 2), new Vec2(0, 2) };
+            Assert.True(MyCollision.SimpleConvexPolyContainsPoint(new Vec2(1, 1), square));
+            Assert.True(MyCollision.SimpleConvexPolyContainsPoint(new Vec2(1, 0), square));
+            Assert.False(MyCollision.SimpleConvexPolyContainsPoint(new Vec2(-1, 1), square));
+        }
+
+        // a fence field shaped as a U (counter-clockwise): the notch is outside, the arms inside
+        [Fact]
+        public void ConcavePolygonContainsTheArmsButNotTheNotch()
+        {
+            var u = new List<Vec2>
+            {
+                new Vec2(0, 0), new Vec2(6, 0), new Vec2(6, 4), new Vec2(4, 4),
+                new Vec2(4, 2), new Vec2(2, 2), new Vec2(2, 4), new Vec2(0, 4)
+            };
+            Assert.True(MyCollision.ComplexPolygonContainsPoint(new Vec2(1, 3), u));
+            Assert.False(MyCollision.ComplexPolygonContainsPoint(new Vec2(3, 3), u));
+            // the ray runs along the notch's floor: that run of vertices must not flip the count
+            Assert.True(MyCollision.ComplexPolygonContainsPoint(new Vec2(1, 2), u));
+        }
+
+        // joining fence lines: on the line means in line with it, within the line means between its ends
+        [Fact]
+        public void PointOnLineIsCollinearAndWithinLineIsBetweenTheEnds()
+        {
+            var start = new Vec2(0, 0);
+            var end = new Vec2(10, 0);
+            Assert.True(MyCollision.IsPointOnLine(start, end, new Vec2(15, 0)));
+            Assert.False(MyCollision.IsPointOnLine(start, end, new Vec2(5, 0.01f)));
+            Assert.False(MyCollision.CheckPointOnLineIsWithinLine(start, end, new Vec2(15, 0)));
+            Assert.True(MyCollision.CheckPointOnLineIsWithinLine(start, end, new Vec2(5, 0)));
         }
 
         [Fact]

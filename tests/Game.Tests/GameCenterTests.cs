@@ -1,0 +1,33 @@
+using System.IO;
+using System.Linq;
+using Assets.Scripts;
+using GooglePlayGames;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class GameCenterTests
+    {
+        // after sign-in the platform's achievements (reported by their ids) and the device's are synced both ways
+        [Fact]
+        public void AchievementsLoadedAfterSignInAreSyncedBothWays()
+        {
+            Device.PlayerPrefsPath = Path.GetTempFileName();
+            PlayerPrefs.SetInt("Achievements004", 1); // HitAnAnimalWithTheFence, won on this device only
+            PlayGamesPlatform.Activate();
+            Social.localUser.Authenticate(success => { });
+            Social.ReportProgress("ACHIEVEMENT_ID_FindOptionScreen", 100.0, success => { }); // won on another device
+            Social.ReportProgress("ACHIEVEMENT_ID_HitAnAnimalWithTheFence", 50.0, success => { });
+
+            GameCenterManager.Initialise();
+
+            Assert.Equal(1, PlayerPrefs.GetInt("Achievements001"));
+            IAchievement[] loaded = null;
+            Social.LoadAchievements(achievements => loaded = achievements);
+            Assert.True(loaded.Single(a => a.id == "ACHIEVEMENT_ID_HitAnAnimalWithTheFence").completed);
+        }
+    }
+}
