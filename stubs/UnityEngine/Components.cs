@@ -151,7 +151,9 @@ namespace UnityEngine
 
     public sealed class Animation : Behaviour
     {
-        public string clip { get; set; } // the default clip's name, for Play()
+        public string clip { get; set; } // the default clip's name, for Play() and playAutomatically
+        public bool playAutomatically { get; set; } = true;
+        private bool m_AutoPlayed;
         private Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
         private List<string> m_Queue = new List<string>();
 
@@ -219,6 +221,9 @@ namespace UnityEngine
 
         internal void Advance(float deltaTime)
         {
+            if (!m_AutoPlayed && playAutomatically && clip != null)
+                Play(clip);
+            m_AutoPlayed = true;
             foreach (AnimationState s in m_States.Values)
                 if (s.enabled)
                 {
@@ -347,6 +352,12 @@ namespace UnityEngine
             }
             set { m_Mesh = sharedMesh = value; }
         }
+
+        internal override void CopyFrom(Component source, Func<object, object> remap)
+        {
+            base.CopyFrom(source, remap);
+            m_Mesh = null;
+        }
     }
 
     public sealed class Material : Object
@@ -374,6 +385,12 @@ namespace UnityEngine
                 }
                 return m_Instance;
             }
+        }
+
+        internal override void CopyFrom(Component source, Func<object, object> remap)
+        {
+            base.CopyFrom(source, remap);
+            m_Instance = null;
         }
     }
 

@@ -26,7 +26,13 @@ namespace StandIn
 
         public static string ResourcesPath { get; set; } = Environment.GetEnvironmentVariable("UNITY_RESOURCES") ?? "002_Scripts/src/Assets/Resources";
 
-        public static SystemLanguage Language { get; set; } = (SystemLanguage)Enum.Parse(typeof(SystemLanguage), Environment.GetEnvironmentVariable("UNITY_LANGUAGE") ?? "English");
+        public static SystemLanguage Language { get; set; } = ReadLanguage();
+
+        private static SystemLanguage ReadLanguage()
+        {
+            SystemLanguage language;
+            return Enum.TryParse(Environment.GetEnvironmentVariable("UNITY_LANGUAGE"), out language) ? language : SystemLanguage.English;
+        }
 
         // set by Application.Quit: the run ends
         public static bool HasQuit { get; internal set; }
@@ -82,6 +88,18 @@ namespace StandIn
             if (w.Length == 0 || w[0].StartsWith("#"))
                 return;
             output.WriteLine("> " + commandLine.Trim());
+            try
+            {
+                Command(w, output);
+            }
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+            {
+                output.WriteLine("bad command: " + e.Message);
+            }
+        }
+
+        private static void Command(string[] w, TextWriter output)
+        {
             Func<int, float> num = i => float.Parse(w[i], CultureInfo.InvariantCulture);
             switch (w[0])
             {
@@ -174,7 +192,7 @@ namespace StandIn
                     var texture = element as GUITexture;
                     string what = texture != null
                         ? "texture=" + (texture.texture != null ? texture.texture.name : "none")
-                        : "text=\"" + ((GUIText)element).text.Replace("\n", "\\n") + "\"";
+                        : "text=\"" + ((GUIText)element).text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
                     output.WriteLine(go.name + " " + c.GetType().Name + " rect=" + rect + " " + what);
                 }
             }

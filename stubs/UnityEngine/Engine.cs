@@ -72,9 +72,9 @@ namespace UnityEngine
             {
                 return m.Invoke(mb, args);
             }
-            catch (TargetInvocationException e)
+            catch (Exception e)
             {
-                Report(e.InnerException, mb.GetType().Name + "." + name);
+                Report(e is TargetInvocationException ? e.InnerException : e, mb.GetType().Name + "." + name);
                 return null;
             }
         }
@@ -210,9 +210,12 @@ namespace UnityEngine
                 if (Runs(mb) && mb.m_Started)
                     Call(mb, "LateUpdate");
             StepCoroutines(true);
-            foreach (Object o in s_ToDestroy.ToArray())
+            while (s_ToDestroy.Count > 0)
+            {
+                Object o = s_ToDestroy[0];
+                s_ToDestroy.RemoveAt(0);
                 DestroyNow(o);
-            s_ToDestroy.Clear();
+            }
             if (s_PendingLevel >= 0)
                 LoadLevel(s_PendingLevel);
             Input.EndFrame();

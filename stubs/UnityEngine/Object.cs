@@ -174,17 +174,31 @@ namespace UnityEngine
         public GUITexture guiTexture { get { return m_GameObject.guiTexture; } }
         public Renderer renderer { get { return m_GameObject.renderer; } }
 
-        // a copy of this component's own state for Instantiate (references are remapped by the caller)
+        // a copy of this component's own state for Instantiate (references are remapped by the caller): the engine's
+        // own fields, and of a script what Unity serialises: public (or prefab-set) fields of value types, strings,
+        // engine objects, arrays/lists of those, and [Serializable] classes of the game
         internal virtual void CopyFrom(Component source, Func<object, object> remap)
         {
             for (Type t = GetType(); t != typeof(Component) && t != null; t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool engineType = t.Assembly == typeof(Component).Assembly && t.Namespace == "UnityEngine";
-                    if (f.IsPublic || engineType || (source.m_SetPrivate != null && source.m_SetPrivate.Contains(f.Name)))
+                    bool serialised = (f.IsPublic && !f.IsNotSerialized && !f.IsInitOnly && Serialisable(f.FieldType))
+                        || (source.m_SetPrivate != null && source.m_SetPrivate.Contains(f.Name));
+                    if (engineType || serialised)
                         f.SetValue(this, remap(f.GetValue(source)));
                 }
             m_SetPrivate = source.m_SetPrivate;
+        }
+
+        private static bool Serialisable(Type t)
+        {
+            if (t.IsArray)
+                return Serialisable(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                return Serialisable(t.GetGenericArguments()[0]);
+            return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
+                || (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System"));
         }
     }
 

@@ -153,7 +153,7 @@ namespace UnityEngine
             get
             {
                 var list = new List<Touch>();
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < (multiTouchEnabled ? 2 : 1); i++)
                     if (s_Down[i] || s_WasDown[i])
                     {
                         TouchPhase phase = !s_WasDown[i] ? TouchPhase.Began : !s_Down[i] ? TouchPhase.Ended

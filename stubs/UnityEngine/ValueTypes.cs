@@ -2,6 +2,7 @@
 // Ray, Plane, Matrix4x4):
 // the members the game's scripts call, with real maths.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -22,7 +23,7 @@ namespace UnityEngine
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
-        public override string ToString() { return "(" + x.ToString("0.##") + ", " + y.ToString("0.##") + ")"; }
+        public override string ToString() { return "(" + x.ToString("0.##", CultureInfo.InvariantCulture) + ", " + y.ToString("0.##", CultureInfo.InvariantCulture) + ")"; }
     }
 
     public struct Vector3
@@ -68,7 +69,7 @@ namespace UnityEngine
         public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is Vector3 && this == (Vector3)obj; }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
-        public override string ToString() { return "(" + x.ToString("0.##") + ", " + y.ToString("0.##") + ", " + z.ToString("0.##") + ")"; }
+        public override string ToString() { return "(" + x.ToString("0.##", CultureInfo.InvariantCulture) + ", " + y.ToString("0.##", CultureInfo.InvariantCulture) + ", " + z.ToString("0.##", CultureInfo.InvariantCulture) + ")"; }
     }
 
     public struct Quaternion
@@ -160,7 +161,7 @@ namespace UnityEngine
             return v + t * q.w + Vector3.Cross(u, t);
         }
 
-        public override string ToString() { return "(" + x + ", " + y + ", " + z + ", " + w + ")"; }
+        public override string ToString() { return "(" + x.ToString("0.###", CultureInfo.InvariantCulture) + ", " + y.ToString("0.###", CultureInfo.InvariantCulture) + ", " + z.ToString("0.###", CultureInfo.InvariantCulture) + ", " + w.ToString("0.###", CultureInfo.InvariantCulture) + ")"; }
     }
 
     public static class Mathf
@@ -207,7 +208,7 @@ namespace UnityEngine
         }
 
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-        public override string ToString() { return "RGBA(" + r.ToString("0.###") + ", " + g.ToString("0.###") + ", " + b.ToString("0.###") + ", " + a.ToString("0.###") + ")"; }
+        public override string ToString() { return "RGBA(" + r.ToString("0.###", CultureInfo.InvariantCulture) + ", " + g.ToString("0.###", CultureInfo.InvariantCulture) + ", " + b.ToString("0.###", CultureInfo.InvariantCulture) + ", " + a.ToString("0.###", CultureInfo.InvariantCulture) + ")"; }
     }
 
     public struct Rect
@@ -230,7 +231,7 @@ namespace UnityEngine
             return point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
         }
 
-        public override string ToString() { return "(x:" + x.ToString("0.##") + ", y:" + y.ToString("0.##") + ", width:" + width.ToString("0.##") + ", height:" + height.ToString("0.##") + ")"; }
+        public override string ToString() { return "(x:" + x.ToString("0.##", CultureInfo.InvariantCulture) + ", y:" + y.ToString("0.##", CultureInfo.InvariantCulture) + ", width:" + width.ToString("0.##", CultureInfo.InvariantCulture) + ", height:" + height.ToString("0.##", CultureInfo.InvariantCulture) + ")"; }
     }
     public struct Ray
     {
