@@ -247,7 +247,7 @@ namespace UnityEngine
         private Vector3 m_LocalScale = new Vector3(1f, 1f, 1f);
 
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
-        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
+        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = Normalised(value); } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
 
         public Vector3 position
@@ -259,7 +259,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
-            set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
+            set { m_LocalRotation = Normalised(m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value); }
         }
 
         internal Vector3 lossyScale
@@ -287,6 +287,13 @@ namespace UnityEngine
             Vector3 inParent = m_Parent == null ? world : m_Parent.InverseTransformPoint(world);
             Vector3 p = Quaternion.Inverse(m_LocalRotation) * (inParent - m_LocalPosition);
             return new Vector3(Div(p.x, m_LocalScale.x), Div(p.y, m_LocalScale.y), Div(p.z, m_LocalScale.z));
+        }
+
+        // Unity keeps rotations normalised; an all-zero quaternion (new Quaternion()) acts as the identity
+        private static Quaternion Normalised(Quaternion q)
+        {
+            float n = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            return n < 1E-06f ? Quaternion.identity : new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
         }
 
         private static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
