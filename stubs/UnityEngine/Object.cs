@@ -174,17 +174,31 @@ namespace UnityEngine
         public GUITexture guiTexture { get { return m_GameObject.guiTexture; } }
         public Renderer renderer { get { return m_GameObject.renderer; } }
 
-        // a copy of this component's own state for Instantiate (references are remapped by the caller)
+        // a copy of this component's own state for Instantiate (references are remapped by the caller): the engine's
+        // own fields, and of a script what Unity serialises: public (or prefab-set) fields of value types, strings,
+        // engine objects, arrays/lists of those, and [Serializable] classes of the game
         internal virtual void CopyFrom(Component source, Func<object, object> remap)
         {
             for (Type t = GetType(); t != typeof(Component) && t != null; t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool engineType = t.Assembly == typeof(Component).Assembly && t.Namespace == "UnityEngine";
-                    if (f.IsPublic || engineType || (source.m_SetPrivate != null && source.m_SetPrivate.Contains(f.Name)))
+                    bool serialised = (f.IsPublic && !f.IsNotSerialized && !f.IsInitOnly && Serialisable(f.FieldType))
+                        || (source.m_SetPrivate != null && source.m_SetPrivate.Contains(f.Name));
+                    if (engineType || serialised)
                         f.SetValue(this, remap(f.GetValue(source)));
                 }
             m_SetPrivate = source.m_SetPrivate;
+        }
+
+        private static bool Serialisable(Type t)
+        {
+            if (t.IsArray)
+                return Serialisable(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                return Serialisable(t.GetGenericArguments()[0]);
+            return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
+                || (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System"));
         }
     }
 
@@ -233,7 +247,7 @@ namespace UnityEngine
         private Vector3 m_LocalScale = new Vector3(1f, 1f, 1f);
 
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
-        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
+        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = Normalised(value); } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
 
         public Vector3 position
@@ -245,7 +259,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
-            set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
+            set { m_LocalRotation = Normalised(m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value); }
         }
 
         internal Vector3 lossyScale
@@ -273,6 +287,13 @@ namespace UnityEngine
             Vector3 inParent = m_Parent == null ? world : m_Parent.InverseTransformPoint(world);
             Vector3 p = Quaternion.Inverse(m_LocalRotation) * (inParent - m_LocalPosition);
             return new Vector3(Div(p.x, m_LocalScale.x), Div(p.y, m_LocalScale.y), Div(p.z, m_LocalScale.z));
+        }
+
+        // Unity keeps rotations normalised; an all-zero quaternion (new Quaternion()) acts as the identity
+        private static Quaternion Normalised(Quaternion q)
+        {
+            float n = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            return n < 1E-06f ? Quaternion.identity : new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
         }
 
         private static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
