@@ -10,7 +10,6 @@ namespace Game.Tests
 {
     // the cross-promotion library (001_RenmeRia): page addresses, popup gates, counting, client behaviour;
     // the promotion server is a temporary folder answering through the WWW stand-in
-    [Collection("Device")]
     public class PromoTests : IDisposable
     {
         private const string Host = "http://crosspromo-int.garroza-digital.example";
