@@ -34,6 +34,9 @@ namespace StandIn
             return Enum.TryParse(Environment.GetEnvironmentVariable("UNITY_LANGUAGE"), out language) ? language : SystemLanguage.English;
         }
 
+        // no network, as on a device in flight mode (env UNITY_OFFLINE=1)
+        public static bool Offline { get; set; } = Environment.GetEnvironmentVariable("UNITY_OFFLINE") == "1";
+
         // set by Application.Quit: the run ends
         public static bool HasQuit { get; internal set; }
 

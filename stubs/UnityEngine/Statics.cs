@@ -46,7 +46,7 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static string dataPath { get { return Path.GetDirectoryName(Path.GetFullPath(StandIn.Device.ResourcesPath).TrimEnd('/', '\\')); } }
         public static SystemLanguage systemLanguage { get { return StandIn.Device.Language; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+        public static NetworkReachability internetReachability { get { return StandIn.Device.Offline ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork; } }
     }
 
     public static class Debug

@@ -34,6 +34,7 @@ namespace Game.Tests
         public void Dispose()
         {
             Console.SetOut(m_Console);
+            Device.Offline = false;
             WWW.AnswersFolder = null;
             Directory.Delete(m_Folder, true);
         }
@@ -79,6 +80,11 @@ namespace Game.Tests
             RDWebManager.Enabled = false;
             Assert.False(RDWebManager.OpenPopup());
             Assert.Equal(new[] { "0", "1", "2" }, Opened().Select(u => u.Substring(u.IndexOf("&index=") + 7)));
+            Assert.Equal(2, PlayerPrefs.GetInt("RDWebManagerDailyPopupKey"));
+            RDWebManager.Enabled = true;
+            Device.Offline = true;
+            Assert.False(RDWebManager.OpenPopupWithOnlineCheck());
+            Assert.Equal(3, Opened().Length);
             Assert.Equal(2, PlayerPrefs.GetInt("RDWebManagerDailyPopupKey"));
         }
 
