@@ -28,7 +28,11 @@ public static class Program
             camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
             camera.AddComponent<Camera>().fieldOfView = 30f;
             new GameObject("LoadingScreen");
-            new GameObject("MasterController").AddComponent<MasterController>();
+            // scene values are in place before Awake, as Unity loads them
+            var shell = new GameObject("MasterController");
+            shell.SetActive(false);
+            shell.AddComponent<MasterController>().FlurryApiKey = "example-flurry-key";
+            shell.SetActive(true);
             var fps = new GameObject("FpsCounter");
             fps.AddComponent<GUIText>().pixelOffset = new Vector2(10f, 620f);
             fps.AddComponent<FpsCounter>();
