@@ -35,6 +35,13 @@ namespace UnityEngine
 
         internal static void Clear()
         {
+            // as after a new start: what statics still hold is gone
+            foreach (GameObject go in s_Objects)
+            {
+                go.m_Destroyed = true;
+                foreach (Component c in go.m_Components)
+                    c.m_Destroyed = true;
+            }
             s_Objects.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();
