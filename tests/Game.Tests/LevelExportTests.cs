@@ -1,91 +1,180 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Assets.Scripts.Engine;
+using Assets.Scripts;
 using Assets.Scripts.Level;
 using Assets.Scripts.Level.Data;
+using Assets.Scripts.Level.Data.Touchables;
+using Assets.Scripts.Level.Types;
 using Assets.Scripts.Level.Unity.Touchables;
 using Box2DX.Common;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using Page = MasterController.PageEnum;
 
 namespace Game.Tests
 {
-    public class LevelExportTests
+    // issue 9: a level authored in a scene, exported by LevelEditor, read back and played
+    public class LevelExportTests : IDisposable
     {
-        // an authoring scene laid out flat, read into the LevelData the game plays
-        [Fact]
-        public void AuthoringSceneBecomesTheLevelData()
+        private const int World = 0, LevelNumber = 4;
+
+        private readonly string m_Folder = Directory.CreateTempSubdirectory("export-").FullName;
+        private readonly string m_WorkingFolder = Directory.GetCurrentDirectory();
+        private readonly string m_ResourcesPath = Device.ResourcesPath;
+
+        // the level's input: a 60 x 40 field, its right half the goal for the two pigs, a haystack and a jump pad on the left
+        private static readonly Vec2[] Fence = { new Vec2(-30, -20), new Vec2(30, -20), new Vec2(30, 20), new Vec2(-30, 20) };
+        private static readonly Vec2[] Goal = { new Vec2(10, -20), new Vec2(30, -20), new Vec2(30, 20), new Vec2(10, 20) };
+
+        public LevelExportTests()
         {
-            Device.PlayerPrefsPath = Path.GetTempFileName();
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Game.csproj")))
+                root = Path.GetDirectoryName(root);
+            string resources = Path.Combine(root, "002_Scripts/src/Assets/Resources");
+            foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(m_Folder, "Resources", Path.GetRelativePath(resources, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            Device.ResourcesPath = Path.Combine(m_Folder, "Resources");
+            Device.PlayerPrefsPath = Path.Combine(m_Folder, "prefs");
+            Directory.SetCurrentDirectory(m_Folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.SetCurrentDirectory(m_WorkingFolder);
+            Device.ResourcesPath = m_ResourcesPath;
             Device.Reset();
-            new GameObject("Camera", typeof(Camera)).tag = "MainCamera";
+            Directory.Delete(m_Folder, true);
+        }
+
+        [Fact]
+        public void AnAuthoredLevelIsExportedReadBackAndPlayedToAWin()
+        {
+            string name = WorldData.GetLevelName(World, LevelNumber);
+            Device.Reset();
+            Device.RegisterScene(0, name, BuildAuthoringScene);
+            Device.LoadScene(0);
+            Device.Wait(4); // LevelEditor exports; its MasterController boots the game shell on the menu
+
+            byte[] bytes = File.ReadAllBytes(@"Q:\FencedIn\Assets\Resources\LevelData\" + name + ".bytes");
+            var camera = Camera.main.transform;
+            var expected = new LevelData(
+                new GameData("MenuGrass", new[] { 30, 20, 10 }, new Dictionary<string, string> { { "Eng", "Two Pigs" }, { "Ger", "Zwei Schweine" } },
+                    "MenuLight", new Vector3(0, 140, 0), camera.rotation.eulerAngles),
+                new PrefabData("MenuScenery", new Vec2(0, 0), 0),
+                new[] { new FencedAreaData(Fence, new Dictionary<int, bool> { { 3, true } }) },
+                new[] { new GoalAreaData(Goal, new Target(MovingObjectTypeEnum.Pig, 2), "Goal", new Vec2(20, 0), 0) },
+                new AnimalContainerData[0],
+                new[] { new MovingObjectData(MovingObjectTypeEnum.Pig, new Vec2(20, 8), new Vec2(0, 3)),
+                        new MovingObjectData(MovingObjectTypeEnum.Pig, new Vec2(20, -8), new Vec2(0, -3)) },
+                new[] { new StaticColliderDataCircle(3, 0.5f, "Haystack", new Vec2(-15, -8), 0) },
+                new StaticColliderDataLines[0],
+                new[] { new JumpData(new Vec2(-20, 8), new Vec2(-5, 8), 4, new PrefabData("JumpPad", new Vec2(-20, 8), 0), "Jump") });
+            Assert.Equal(expected.Serialise(), bytes);
+            Assert.Equal(bytes, LevelData.CreateLevelData(bytes).Serialise());
+            Assert.Equal(Page.Start, MasterController.Instance.CurrentPage);
+
+            File.Copy(@"Q:\FencedIn\Assets\Resources\LevelData\" + name + ".bytes", Path.Combine(Device.ResourcesPath, "LevelData", name + ".bytes"), true);
+            MasterController.Instance.LoadLevel(World, LevelNumber, Page.LevelStart);
+            Do("wait 2", "tap 480 320", "wait 1");
+            var level = MasterController.Instance.LevelEngine.Level;
+            Assert.Equal(Page.Game, MasterController.Instance.CurrentPage);
+            Assert.Equal(2, level.Areas.Single().MovingObjects.Count);
+            Assert.Equal("Haystack(Clone)", GameObject.Find("StaticColliders").transform.GetChild(0).name);
+            Assert.Equal("JumpPad(Clone)", GameObject.Find("Touchables").transform.GetChild(0).name);
+
+            Do("drag " + Px(new Vec2(10, -30)) + " " + Px(new Vec2(10, 30)) + " 0.5", "wait 3");
+            Assert.Equal(Page.GameWon, MasterController.Instance.CurrentPage);
+            Assert.Empty(Device.Exceptions);
+        }
+
+        private static void Do(params string[] commands)
+        {
+            foreach (string command in commands)
+                Device.Execute(command, TextWriter.Null);
+        }
+
+        private static string Px(Vec2 physics)
+        {
+            Vector3 s = Camera.main.WorldToScreenPoint(physics.ToWorld());
+            return System.Math.Round(s.x) + " " + System.Math.Round(s.y);
+        }
+
+        // the authoring scene: the camera, the level's properties, and under their holders the fence and instances of the
+        // level-play prefabs carrying their authoring properties and their points
+        private static void BuildAuthoringScene()
+        {
+            var camera = new GameObject("Main Camera", typeof(Camera));
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0, 140, 0);
+            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
+
             var level = new GameObject("Level").AddComponent<LevelProperties>();
-            level.Grass = new GameObject("Grass01");
-            level.Light = new GameObject("Light01");
-            level.LevelName = "Meadow";
-            level.TargetStarTimes = new[] { 90, 60, 30 };
-            Child("Scenery", "Farm (2)", 0, 0);
+            level.Grass = (GameObject)Resources.Load("Grass/MenuGrass");
+            level.Light = (GameObject)Resources.Load("Lights/MenuLight");
+            level.LevelName = "Two Pigs";
+            level.LevelNameGer = "Zwei Schweine";
+            level.TargetStarTimes = new[] { 30, 20, 10 };
+            Instance("Scenery", "Scenery/MenuScenery", new Vec2(0, 0));
 
-            var fence = Child("Fences", "Fence", 0, 0);
-            fence.AddComponent<FenceProperties>().UncuttableLines.Add(1);
-            Points(fence.transform, new Vec2(-10, -10), new Vec2(10, -10), new Vec2(10, 10), new Vec2(-10, 10));
+            var fence = Child(Holder("Fences"), "Fence", new Vec2(0, 0));
+            fence.gameObject.AddComponent<FenceProperties>().UncuttableLines.Add(3);
+            foreach (Vec2 point in Fence)
+                Child(fence, "Post", point);
 
-            var goal = Child("GoalAreas", "GoalSquare(Clone)", 5, 5);
-            var target = goal.AddComponent<GoalAreaProperties>();
-            target.Animal = MovingObjectTypeEnum.Pig;
-            target.Count = 1;
-            Points(Child(goal.transform, "Points"), new Vec2(3, 3), new Vec2(7, 3), new Vec2(7, 7), new Vec2(3, 7));
+            var goal = Instance("GoalAreas", "GoalAreas/Goal", new Vec2(20, 0)).AddComponent<GoalAreaProperties>();
+            goal.Animal = MovingObjectTypeEnum.Pig;
+            goal.Count = 2;
+            Points(goal.transform, Goal);
 
-            var pig = Child("Animals", "Pig", -5, 2).AddComponent<MovingObjectProperties>();
-            pig.MovingObjectType = MovingObjectTypeEnum.Pig;
-            pig.VelocityX = 3;
+            foreach (int side in new[] { 1, -1 })
+                Instance("Animals", "Animals/Pig", new Vec2(20, 8 * side)).GetComponent<MovingObjectProperties>().VelocityY = 3 * side;
 
-            var haystack = Child("StaticColliders", "Haystack", 0, -5).AddComponent<StaticColliderCircleProperties>();
-            haystack.Radius = 2;
+            var haystack = Instance("StaticColliders", "StaticColliders/Haystack", new Vec2(-15, -8)).AddComponent<StaticColliderCircleProperties>();
+            haystack.Radius = 3;
+            haystack.Restitution = 0.5f;
 
-            var jump = Child("Touchables", "JumpPad", 0, 0);
+            var jump = Instance("Touchables", "Touchables/JumpPad", new Vec2(-20, 8));
             jump.AddComponent<JumpProperties>().Radius = 4;
-            Points(Child(jump.transform, "Points"), new Vec2(-2, 0), new Vec2(2, 0));
+            Points(jump.transform, new Vec2(-20, 8), new Vec2(-5, 8));
 
-            LevelData data = LevelDataCreator.CreateFromUnityScene();
-
-            Assert.Equal("Grass01", data.GameData.GrassName);
-            Assert.Equal(new[] { "Eng" }, data.GameData.LocalisedLevelNames.Keys);
-            Assert.Equal("Farm", data.Scenery.PrefabName);
-            Assert.Equal(new Vec2(10, -10), data.FenceAreas.Single().Points[1]);
-            Assert.True(data.FenceAreas.Single().UncuttableLines.ContainsKey(1));
-            Assert.Equal("GoalSquare", data.GoalAreas.Single().PrefabName);
-            Assert.Equal(new Vec2(5, 5), data.GoalAreas.Single().Position);
-            Assert.Equal(MovingObjectTypeEnum.Pig, data.GoalAreas.Single().Target.AnimalType);
-            Assert.Equal(new Vec2(3, 0), data.MovingObjects.Single().Velocity);
-            Assert.Equal(2f, data.CircleStaticColliders.Single().Radius);
-            Assert.Empty(data.AnimalContainers);
-            Assert.Single(data.Touchables);
+            new GameObject("LevelEditor").AddComponent<LevelEditor>();
         }
 
-        private static GameObject Child(string holderName, string name, float x, float z)
+        private static Transform Holder(string name)
         {
-            GameObject holder = GameObject.Find(holderName) ?? new GameObject(holderName);
-            var child = new GameObject(name);
-            child.transform.parent = holder.transform;
-            child.transform.position = new Vector3(x, 0, z);
+            GameObject holder = GameObject.Find(name) ?? new GameObject(name);
+            return holder.transform;
+        }
+
+        private static GameObject Instance(string holder, string prefab, Vec2 at)
+        {
+            var instance = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(prefab));
+            instance.transform.parent = Holder(holder);
+            instance.transform.position = at.ToWorld2D();
+            return instance;
+        }
+
+        private static Transform Child(Transform parent, string name, Vec2 at)
+        {
+            var child = new GameObject(name).transform;
+            child.parent = parent;
+            child.position = at.ToWorld2D();
             return child;
-        }
-
-        private static Transform Child(Transform parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.parent = parent;
-            return child.transform;
         }
 
         private static void Points(Transform parent, params Vec2[] points)
         {
+            Transform holder = Child(parent, "Points", new Vec2(0, 0));
             foreach (Vec2 point in points)
-            {
-                Child(parent, "Point").position = new Vector3(point.X, 0, point.Y);
-            }
+                Child(holder, "Point", point);
         }
     }
 }

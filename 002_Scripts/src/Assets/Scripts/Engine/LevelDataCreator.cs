@@ -13,8 +13,8 @@ namespace Assets.Scripts.Engine
     // "Level" with the LevelProperties (the level's camera is the main camera); under "Fences" one object per
     // fence with its FenceProperties, its children being the fence's points in order; and, under the holders
     // the game itself fills (Scenery, GoalAreas, Containers, Animals, StaticColliders, Touchables), instances
-    // of the prefabs in the Resources folder of the same name, their polygons in a "Points" child as the prefabs
-    // have them (a container's touch area in "Touch"; a jump's start and end as the two "Points").
+    // of the prefabs in the Resources folder of the same name, their polygons in a "Points" child, which the game
+    // drops when it places them (a container's touch area in "Touch"; a jump's start and end as the two "Points").
     public static class LevelDataCreator
     {
         public static LevelData CreateFromUnityScene()
