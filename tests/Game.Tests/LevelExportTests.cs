@@ -51,6 +51,7 @@ namespace Game.Tests
             Directory.SetCurrentDirectory(m_WorkingFolder);
             Device.ResourcesPath = m_ResourcesPath;
             Device.Reset();
+            StartTests.ForgetAchievements();
             Directory.Delete(m_Folder, true);
         }
 
@@ -64,10 +65,12 @@ namespace Game.Tests
             Device.Wait(4); // LevelEditor exports; its MasterController boots the game shell on the menu
 
             byte[] bytes = File.ReadAllBytes(@"Q:\FencedIn\Assets\Resources\LevelData\" + name + ".bytes");
-            var camera = Camera.main.transform;
+            LevelData read = LevelData.CreateLevelData(bytes);
+            Quaternion turn = Quaternion.Euler(read.GameData.CameraRotation); // straight down, the field's +z at the top
+            Assert.True((turn * new Vector3(0, 0, 1)).y < -0.9999f && (turn * new Vector3(0, 1, 0)).z > 0.9999f);
             var expected = new LevelData(
                 new GameData("MenuGrass", new[] { 30, 20, 10 }, new Dictionary<string, string> { { "Eng", "Two Pigs" }, { "Ger", "Zwei Schweine" } },
-                    "MenuLight", new Vector3(0, 140, 0), camera.rotation.eulerAngles),
+                    "MenuLight", new Vector3(0, 140, 0), read.GameData.CameraRotation),
                 new PrefabData("MenuScenery", new Vec2(0, 0), 0),
                 new[] { new FencedAreaData(Fence, new Dictionary<int, bool> { { 3, true } }) },
                 new[] { new GoalAreaData(Goal, new Target(MovingObjectTypeEnum.Pig, 2), "Goal", new Vec2(20, 0), 0) },
@@ -78,10 +81,10 @@ namespace Game.Tests
                 new StaticColliderDataLines[0],
                 new[] { new JumpData(new Vec2(-20, 8), new Vec2(-5, 8), 4, new PrefabData("JumpPad", new Vec2(-20, 8), 0), "Jump") });
             Assert.Equal(expected.Serialise(), bytes);
-            Assert.Equal(bytes, LevelData.CreateLevelData(bytes).Serialise());
+            Assert.Equal(bytes, read.Serialise());
             Assert.Equal(Page.Start, MasterController.Instance.CurrentPage);
 
-            File.Copy(@"Q:\FencedIn\Assets\Resources\LevelData\" + name + ".bytes", Path.Combine(Device.ResourcesPath, "LevelData", name + ".bytes"), true);
+            File.WriteAllBytes(Path.Combine(Device.ResourcesPath, "LevelData", name + ".bytes"), bytes);
             MasterController.Instance.LoadLevel(World, LevelNumber, Page.LevelStart);
             Do("wait 2", "tap 480 320", "wait 1");
             var level = MasterController.Instance.LevelEngine.Level;

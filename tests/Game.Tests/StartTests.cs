@@ -37,7 +37,7 @@ namespace Game.Tests
         }
 
         // a new process would start with GameCenterManager not yet initialised
-        private static void ForgetAchievements()
+        internal static void ForgetAchievements()
         {
             Type manager = typeof(GameCenterManager);
             manager.GetField("m_Initialised", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
