@@ -1,0 +1,376 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts;
+using Assets.Scripts.Level.Game;
+using Assets.Scripts.Level.Unity;
+using Box2DX.Common;
+using StandIn;
+using UnityEngine;
+using Xunit;
+using Page = MasterController.PageEnum;
+
+namespace Game.Tests
+{
+    // the levels played from the start as a player would: tap a card, tap to start, draw cuts with drags
+    public class PlayTests : IDisposable
+    {
+        private readonly string m_Prefs = Path.GetTempFileName();
+        private readonly StringWriter m_Log = new StringWriter();
+
+        public void Dispose()
+        {
+            Device.Language = SystemLanguage.English;
+            ForgetAchievements();
+            File.Delete(m_Prefs);
+        }
+
+        // as in a new process, the achievements service is not yet initialised (so it signs in again)
+        private static void ForgetAchievements()
+        {
+            Type manager = typeof(GameCenterManager);
+            manager.GetField("m_Initialised", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            manager.GetField("m_Authenticated", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            ((System.Collections.IDictionary)manager.GetField("m_Achievements", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
+
+        private static MasterController Game { get { return MasterController.Instance; } }
+
+        private static FencedLevel Level { get { return Game.LevelEngine.Level; } }
+
+        private static List<MovingObject> Animals { get { return Level.Areas.SelectMany(a => a.MovingObjects).ToList(); } }
+
+        // boots the host's two scenes with the first `beaten` levels of world 0 won with three stars
+        private void Boot(int beaten, params string[] prefs)
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Game.csproj")))
+                root = Path.GetDirectoryName(root);
+            Device.ResourcesPath = Path.Combine(root, "002_Scripts/src/Assets/Resources");
+            Device.PlayerPrefsPath = m_Prefs;
+            Device.Reset();
+            ForgetAchievements();
+            for (int l = 0; l < beaten; l++)
+            {
+                PlayerPrefs.SetInt(WorldData.GetLevelName(0, l), 20000);
+                PlayerPrefs.SetInt(WorldData.GetLevelName(0, l) + "_Stars", 3);
+            }
+            foreach (string pref in prefs)
+                PlayerPrefs.SetInt(pref.Split('=')[0], int.Parse(pref.Split('=')[1]));
+            Device.RegisterScene(0, "Loader", () => new GameObject("Loader").AddComponent<AndroidObbLoader>());
+            Device.RegisterScene(1, "Main", () =>
+            {
+                var camera = new GameObject("Main Camera", typeof(Camera));
+                camera.tag = "MainCamera";
+                new GameObject("MasterController").AddComponent<MasterController>();
+            });
+            Device.LoadScene(0);
+            Do("wait 3");
+        }
+
+        // runs host commands; returns what they and the game printed
+        private string Do(params string[] commands)
+        {
+            var output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                foreach (string command in commands)
+                    Device.Execute(command, output);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            m_Log.Write(output);
+            return output.ToString();
+        }
+
+        private static int Count(string text, string what)
+        {
+            return text.Split('\n').Count(line => line.Contains(what));
+        }
+
+        // the title's Play button, the world's card (dragging the carousel on), the level's card
+        private string Open(int world, int level)
+        {
+            Do("tap 480 310", "wait 1");
+            for (int w = 0; w < world; w++)
+                Do("drag 700 320 300 320", "wait 1.5");
+            Do("tap 480 320", "wait 1.5");
+            for (int l = 0; l < level; l++)
+                Do("drag 700 320 300 320", "wait 1.5");
+            return Do("tap 480 320", "wait 2", "screen");
+        }
+
+        private void Start(int world, int level, int beaten = 0, params string[] prefs)
+        {
+            Boot(beaten, prefs);
+            Open(world, level);
+            Do("tap 480 320", "wait 1");
+            Assert.Equal(Page.Game, Game.CurrentPage);
+        }
+
+        private static string Px(Vec2 physics)
+        {
+            Vector3 s = Camera.main.WorldToScreenPoint(physics.ToWorld());
+            return System.Math.Round(s.x) + " " + System.Math.Round(s.y);
+        }
+
+        private string Cut(Vec2 from, Vec2 to, float seconds = 0.5f)
+        {
+            return Do("drag " + Px(from) + " " + Px(to) + " " + seconds, "wait 2");
+        }
+
+        private string Tap(Vec2 physics)
+        {
+            return Do("tap " + Px(physics), "wait 2");
+        }
+
+        // a cut along the goal's inner edge x = the goal's largest x
+        private string CutAlongGoal()
+        {
+            float x = Level.GoalAreas[0].ActualPoints.Max(p => p.X);
+            return Cut(new Vec2(x, -30), new Vec2(x, 30));
+        }
+
+        [Fact]
+        public void LevelStartShowsTheNameInTheLanguageAndATapStartsPlay()
+        {
+            Device.Language = SystemLanguage.German;
+            Boot(1);
+            string screen = Open(0, 1);
+
+            Assert.Contains("LevelName GUIText rect=420,330,0,0 text=\"Der erste Schnitt\"", screen);
+            Assert.Equal(Page.LevelStart, Game.CurrentPage);
+            Assert.True(Game.LevelEngine.Paused);
+            Do("tap 480 320", "wait 1");
+            Assert.Equal(Page.Game, Game.CurrentPage);
+            Assert.True(Game.LevelEngine.FinalTimeTaken > 0.3f);
+        }
+
+        [Fact]
+        public void AnimalsWalkAndBounceOffFencesEachOtherAndHaystacks()
+        {
+            Start(0, 20, 20);
+            Vec2[] before = Animals.Select(a => a.Position).ToArray();
+            string log = Do("wait 6");
+
+            Assert.Contains("BounceAnimal", log);
+            Assert.Contains("BounceFence", log);
+            Assert.Contains("[audio] SfxTyreHit", log);
+            Assert.All(Animals.Zip(before, (a, b) => (a.Position - b).Length()), moved => Assert.True(moved > 5));
+        }
+
+        [Fact]
+        public void ACutSplitsTheFieldAndOneThatCrossesNoFenceIsDropped()
+        {
+            Start(0, 3, 3);
+            float x = Level.GoalAreas[0].ActualPoints.Min(p => p.X);
+            float top = Level.Areas[0].Points.Max(p => p.Y);
+
+            // ends 2 short of the fences: retried 4 longer at each end
+            string log = Cut(new Vec2(x, -top + 2), new Vec2(x, top - 2));
+            Assert.Contains("[audio] SfxFenceComplete", log);
+            Assert.Equal(2, Count(log, "[particles] Fence_Cut_Particle"));
+            Assert.Single(Level.Areas);
+            Assert.InRange(Level.Areas[0].Points.Min(p => p.X), x - 0.3f, x + 0.3f);
+
+            List<Vec2> field = Level.Areas[0].Points.ToList();
+            log = Cut(new Vec2(25, -3), new Vec2(25, 3));
+            Assert.DoesNotContain("SfxFenceComplete", log);
+            Assert.Equal(field, Level.Areas[0].Points);
+        }
+
+        [Fact]
+        public void StarsCountDownAndAnAnimalHitByTheNewFenceCostsOne()
+        {
+            Start(0, 2, 2);
+            int[] times = Game.LevelEngine.TargetStarTimes;
+            string log = Do("wait " + (times[2] + 0.5f));
+            Assert.Equal(1, Count(log, "SfxStarLost"));
+            Assert.Equal(2, Game.GameController.GetNumberStars());
+
+            MovingObject pig = Animals[0];
+            List<Vec2> field = Level.Areas[0].Points.ToList();
+            log = Cut(new Vec2(pig.Position.X, -30), new Vec2(pig.Position.X, 30), 1f);
+            Assert.Equal(MovingObject.MovingObjectState.Dazed, pig.State);
+            Assert.Equal(1, Count(log, "SfxStarLost"));
+            Assert.Equal(1, Game.GameController.GetNumberStars());
+            Assert.DoesNotContain("SfxFenceComplete", log);
+            Assert.Equal(field, Level.Areas[0].Points);
+        }
+
+        [Fact]
+        public void TappingAJumpPadMovesItsAnimalIntoTheGoal()
+        {
+            Start(1, 0, 8);
+            Vec2 pad = GameObject.Find("Touchables").transform.GetChild(0).position.ToPhysics();
+
+            string log = Tap(pad);
+            Assert.Contains("[audio] SfxJump", log);
+            Assert.True(Animals.All(a => a.Position.X > -24));
+            Do("wait 1");
+            Assert.Equal(Page.GameWon, Game.CurrentPage);
+        }
+
+        [Fact]
+        public void TappingABarnOpensItsDoorsAndTakesTheAnimalIn()
+        {
+            Start(2, 0, 16);
+            MovingObject cow = Animals[0];
+            Vec2 barn = GameObject.Find("Containers").transform.GetChild(0).position.ToPhysics();
+
+            Tap(barn);
+            Assert.DoesNotContain(cow, Animals);
+            Assert.Equal(Page.GameWon, Game.CurrentPage);
+        }
+
+        [Fact]
+        public void AShakeDoublesTheAnimalsSpeedOnce()
+        {
+            Start(0, 1, 1);
+            float speed = Animals[0].Velocity.Length();
+            string log = Do("shake");
+
+            Assert.Equal(speed * 2, Animals[0].Velocity.Length(), 1);
+            Assert.Equal(1, Count(log, "[audio] SfxGoalComplete"));
+        }
+
+        [Fact]
+        public void WinningTheWorldsLastLevelSavesAndReportsItThenNextLevelGoesToTheMenu()
+        {
+            Start(0, 23, 23);
+            string log = CutAlongGoal() + Do("wait 2");
+            string screen = Do("screen");
+            string prefs = Do("prefs");
+
+            Assert.Equal(Page.GameWon, Game.CurrentPage);
+            Assert.Contains("GameWonTime GUIText rect=420,400,0,0 text=\"0:01\"", screen);
+            Assert.Contains("Fence_BowlMeOver_Stars=3", prefs);
+            Assert.Matches("Fence_BowlMeOver=[0-9]+", prefs);
+            Assert.Contains("W00_Complete=1", prefs);
+            Assert.Matches("report score LEADERBOARD_ID_Fence_BowlMeOver [0-9]+\r?\n", log);
+            Assert.Contains("report progress ACHIEVEMENT_ID_CompleteWorld1 100\n", log.Replace("\r", ""));
+
+            Do("tap 710 150", "wait 2");
+            Assert.Equal(Page.LevelSelect, Game.CurrentPage);
+            Assert.Equal(-1, Game.LevelEngine.LevelNumber);
+        }
+
+        [Fact]
+        public void AGoalThatCanNoLongerBeMetEndsTheGameAndSavesNothing()
+        {
+            // the second sheep has not yet wandered into the goal
+            Start(0, 21, 21);
+            CutAlongGoal();
+
+            Assert.Equal(Page.GameOver, Game.CurrentPage);
+            Assert.DoesNotContain("Fence_TwosCompany", Do("prefs"));
+        }
+
+        [Fact]
+        public void PauseStopsTheClockAndResumeRunsIt()
+        {
+            Start(0, 1, 1);
+            Do("key Escape", "wait 1");
+            Assert.Equal(Page.Pause, Game.CurrentPage);
+            float paused = Game.LevelEngine.FinalTimeTaken;
+            Do("wait 2");
+            Assert.Equal(paused, Game.LevelEngine.FinalTimeTaken);
+
+            Do("tap 480 460", "wait 1");
+            Assert.Equal(Page.Game, Game.CurrentPage);
+            Assert.True(Game.LevelEngine.FinalTimeTaken > paused);
+            Do("tap 910 590", "wait 1");
+            Assert.Equal(Page.Pause, Game.CurrentPage);
+        }
+
+        [Fact]
+        public void ReplayStartsTheLevelAgainFromItsStart()
+        {
+            Boot(1);
+            Open(0, 1);
+            Vec2 start = Animals[0].Position;
+            Do("tap 480 320", "wait 1");
+            CutAlongGoal();
+            Do("wait 2", "tap 480 150", "wait 2");
+
+            Assert.Equal(Page.LevelStart, Game.CurrentPage);
+            Assert.Equal(0f, Game.LevelEngine.FinalTimeTaken);
+            Assert.True(Level.Areas.Single().Points.Max(p => p.X) > 30);
+            Assert.Equal(start, Animals[0].Position);
+        }
+
+        [Fact]
+        public void NextLevelLoadsTheFollowingLevel()
+        {
+            Start(0, 1, 1);
+            CutAlongGoal();
+            Do("wait 2", "tap 710 150", "wait 2");
+
+            Assert.Equal(Page.LevelStart, Game.CurrentPage);
+            Assert.Contains("text=\"Side By Side\"", Do("screen"));
+        }
+
+        [Fact]
+        public void AWinUnlocksTheNextLevelAndAWorldAtItsStarTotal()
+        {
+            // 21 stars so far; this level's three make 24
+            Start(0, 1, 8, "W01_Tut04=-1", "W01_Tut04_Stars=0");
+            CutAlongGoal();
+            Do("wait 2", "tap 250 150", "wait 2");
+
+            Assert.Equal(Page.LevelSelect, Game.CurrentPage);
+            Assert.Contains("Padlock GUITexture rect=910,270,100,100 texture=none", Do("screen"));
+            Do("tap 70 70", "wait 1");
+            Assert.Contains("Padlock GUITexture rect=910,270,100,100 texture=none", Do("screen"));
+            Do("drag 700 320 300 320", "wait 1.5", "tap 480 320", "wait 1.5");
+            Assert.Equal(1, Game.GetWorldNumber());
+        }
+
+        [Fact]
+        public void TheIntroComesBeforeTheFirstLevelAndEscapeLeavesIt()
+        {
+            Boot(0);
+            Open(0, 0);
+            Assert.Equal(Page.CutScene, Game.CurrentPage);
+            Do("key Escape", "wait 2");
+            Assert.Equal(Page.LevelSelect, Game.CurrentPage);
+
+            Do("tap 480 320", "wait 7");
+            Assert.Equal(Page.LevelStart, Game.CurrentPage);
+            Assert.Contains("text=\"Tutorial\"", Do("screen"));
+            Assert.Contains("ACHIEVEMENT_ID_WatchedIntroVideo", m_Log.ToString());
+        }
+
+        [Fact]
+        public void TheTutorialStepsThroughItsMessagesAndDemoCutsThenPlayBegins()
+        {
+            Boot(0);
+            Open(0, 0);
+            Do("tap 480 320", "wait 2", "tap 480 320", "wait 1");
+            var shown = new List<string>();
+            for (int i = 0; i < 40 && !shown.Contains("10-NowYou"); i++)
+            {
+                string screen = Do("screen");
+                shown.AddRange(screen.Split('\n').Select(l => l.Split(' ')[0]).Where(n => n.Length > 2 && n[1] == '-' || n.StartsWith("10-")).Except(shown));
+                Do("tap 480 320", "wait 1");
+            }
+            Assert.Equal(new[] { "0-Before", "1-Fence", "2-Goal", "3-Pig", "4-Aim", "5-Cut", "6-Demo", "8-GoldFence", "10-NowYou" }, shown);
+            Assert.Equal(4, Count(m_Log.ToString(), "[audio] SfxFenceComplete"));
+
+            Do("wait 2");
+            Assert.Equal(Page.Game, Game.CurrentPage);
+            Assert.False(Game.IsPlayingTutorial);
+            Assert.Equal(4, Level.Areas[0].Points.Count(p => System.Math.Abs(p.X) > 25));
+
+            Do("key Escape", "wait 1", "tap 480 260", "wait 2", "tap 480 320", "wait 2");
+            Assert.True(Game.IsPlayingTutorial);
+            Assert.Contains("0-Before", Do("screen"));
+        }
+    }
+}
