@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Assets.Scripts;
+using Assets.Scripts.Level.Data;
 using Assets.Scripts.Level.Game;
 using Assets.Scripts.Level.Unity;
+using Assets.Scripts.MyMath;
 using Box2DX.Common;
 using StandIn;
 using UnityEngine;
@@ -94,16 +97,15 @@ namespace Game.Tests
             return text.Split('\n').Count(line => line.Contains(what));
         }
 
-        // the title's Play button, the world's card (dragging the carousel on), the level's card
+        // the title's Play button, the world's card (dragging the carousel on), the level's card (the level
+        // carousel opens where it was left)
         private string Open(int world, int level)
         {
             Do("tap 480 310", "wait 1");
             for (int w = 0; w < world; w++)
                 Do("drag 700 320 300 320", "wait 1.5");
-            Do("tap 480 320", "wait 1.5");
-            for (int l = 0; l < level; l++)
-                Do("drag 700 320 300 320", "wait 1.5");
-            return Do("tap 480 320", "wait 2", "screen");
+            PlayerPrefs.SetInt("World0" + world + "Index", level);
+            return Do("tap 480 320", "wait 1.5", "tap 480 320", "wait 2", "screen");
         }
 
         private void Start(int world, int level, int beaten = 0, params string[] prefs)
@@ -135,6 +137,34 @@ namespace Game.Tests
         {
             float x = Level.GoalAreas[0].ActualPoints.Max(p => p.X);
             return Cut(new Vec2(x, -30), new Vec2(x, 30));
+        }
+
+        // design.md's rules, for every level WorldData lists
+        [Fact]
+        public void EveryListedLevelIsAPlainPlayableLevel()
+        {
+            Boot(0);
+            Func<Vec2[], float> area = points => ConcavePolygonUtils.CalculateArea(points.ToList());
+            Func<Vec2[], bool> convex = points => points.All(v => MyCollision.SimpleConvexPolyContainsPoint(v, points));
+            for (int w = 0; w < WorldData.GetNumWorlds(); w++)
+            {
+                for (int l = 0; l < WorldData.GetNumLevels(w); l++)
+                {
+                    string name = WorldData.GetLevelName(w, l);
+                    LevelData level = LevelData.CreateLevelData(((TextAsset)Resources.Load("LevelData/" + name)).bytes);
+                    Assert.All(level.FenceAreas, f => Assert.True(area(f.Points) > 0, name));
+                    Assert.All(level.GoalAreas.Select(g => g.Points).Concat(level.AnimalContainers.Select(c => c.Points)),
+                        p => Assert.True(area(p) > 0 && convex(p), name));
+                    Assert.All(level.LinesStaticColliders, r => Assert.True(area(r.Points) < 0, name));
+                    Assert.NotEmpty(level.MovingObjects);
+                    Assert.All(level.MovingObjects, m => Assert.Contains(level.FenceAreas,
+                        f => MyCollision.ComplexPolygonContainsPoint(m.Position, f.Points.ToList())));
+                    Assert.NotEmpty(level.GoalAreas.Cast<object>().Concat(level.AnimalContainers));
+                    int[] times = level.GameData.TargetStarTimes;
+                    Assert.True(times[0] > times[1] && times[1] > times[2], name);
+                    Assert.NotEmpty(level.GameData.LocalisedLevelNames["Eng"]);
+                }
+            }
         }
 
         [Fact]
@@ -237,7 +267,7 @@ namespace Game.Tests
             string log = Do("shake");
 
             Assert.Equal(speed * 2, Animals[0].Velocity.Length(), 1);
-            Assert.Equal(1, Count(log, "[audio] SfxGoalComplete"));
+            Assert.Equal(1, Count(log, "[audio] SfxGoalComplete")); // the shake sound's clip
         }
 
         [Fact]
@@ -325,9 +355,9 @@ namespace Game.Tests
             Do("wait 2", "tap 250 150", "wait 2");
 
             Assert.Equal(Page.LevelSelect, Game.CurrentPage);
-            Assert.Contains("Padlock GUITexture rect=910,270,100,100 texture=none", Do("screen"));
+            Assert.Contains("Padlock GUITexture rect=910,270,100,100 texture=none", Do("screen")); // the next card
             Do("tap 70 70", "wait 1");
-            Assert.Contains("Padlock GUITexture rect=910,270,100,100 texture=none", Do("screen"));
+            Assert.Contains("Padlock GUITexture rect=910,270,100,100 texture=none", Do("screen")); // world 2's card
             Do("drag 700 320 300 320", "wait 1.5", "tap 480 320", "wait 1.5");
             Assert.Equal(1, Game.GetWorldNumber());
         }
@@ -357,7 +387,7 @@ namespace Game.Tests
             for (int i = 0; i < 40 && !shown.Contains("10-NowYou"); i++)
             {
                 string screen = Do("screen");
-                shown.AddRange(screen.Split('\n').Select(l => l.Split(' ')[0]).Where(n => n.Length > 2 && n[1] == '-' || n.StartsWith("10-")).Except(shown));
+                shown.AddRange(screen.Split('\n').Select(l => l.Split(' ')[0]).Where(n => Regex.IsMatch(n, "^[0-9]+-")).Except(shown));
                 Do("tap 480 320", "wait 1");
             }
             Assert.Equal(new[] { "0-Before", "1-Fence", "2-Goal", "3-Pig", "4-Aim", "5-Cut", "6-Demo", "8-GoldFence", "10-NowYou" }, shown);
@@ -366,7 +396,7 @@ namespace Game.Tests
             Do("wait 2");
             Assert.Equal(Page.Game, Game.CurrentPage);
             Assert.False(Game.IsPlayingTutorial);
-            Assert.Equal(4, Level.Areas[0].Points.Count(p => System.Math.Abs(p.X) > 25));
+            Assert.Equal(4, Level.Areas[0].Points.Count(p => System.Math.Abs(p.X) > 25)); // the whole field again
 
             Do("key Escape", "wait 1", "tap 480 260", "wait 2", "tap 480 320", "wait 2");
             Assert.True(Game.IsPlayingTutorial);
