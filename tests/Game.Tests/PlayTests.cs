@@ -89,6 +89,7 @@ namespace Game.Tests
                 Console.SetOut(console);
             }
             m_Log.Write(output);
+            Assert.Empty(Device.Exceptions);
             return output.ToString();
         }
 
