@@ -106,7 +106,7 @@ namespace Game.Tests
             for (int w = 0; w < world; w++)
                 Do("drag 700 320 300 320", "wait 1.5");
             PlayerPrefs.SetInt("World0" + world + "Index", level);
-            return Do("tap 480 320", "wait 1.5", "tap 480 320", "wait 2", "screen");
+            return Do("tap 480 320", "wait 1.5", "tap 480 320", "wait 0.3", "screen", "wait 1.7", "screen");
         }
 
         private void Start(int world, int level, int beaten = 0, params string[] prefs)
@@ -175,6 +175,7 @@ namespace Game.Tests
             Boot(1);
             string screen = Open(0, 1);
 
+            Assert.Matches("Fade GUITexture .* texture=Loading_0[0-3]_Normal", screen);
             Assert.Contains("LevelName GUIText rect=420,330,0,0 text=\"Der erste Schnitt\"", screen);
             Assert.Equal(Page.LevelStart, Game.CurrentPage);
             Assert.True(Game.LevelEngine.Paused);
