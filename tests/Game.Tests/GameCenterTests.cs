@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Assets.Scripts;
@@ -9,13 +10,19 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class GameCenterTests
+    public class GameCenterTests : IDisposable
     {
+        private readonly string m_Prefs = TestHost.Fresh();
+
+        public void Dispose()
+        {
+            File.Delete(m_Prefs);
+        }
+
         // after sign-in the platform's achievements (reported by their ids) and the device's are synced both ways
         [Fact]
         public void AchievementsLoadedAfterSignInAreSyncedBothWays()
         {
-            Device.PlayerPrefsPath = Path.GetTempFileName();
             PlayerPrefs.SetInt("Achievements004", 1); // HitAnAnimalWithTheFence, won on this device only
             PlayGamesPlatform.Activate();
             Social.localUser.Authenticate(success => { });

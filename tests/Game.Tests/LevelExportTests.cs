@@ -12,6 +12,7 @@ using Box2DX.Common;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestHost;
 using Page = MasterController.PageEnum;
 
 namespace Game.Tests
@@ -23,7 +24,7 @@ namespace Game.Tests
 
         private readonly string m_Folder = Directory.CreateTempSubdirectory("export-").FullName;
         private readonly string m_WorkingFolder = Directory.GetCurrentDirectory();
-        private readonly string m_ResourcesPath = Device.ResourcesPath;
+        private readonly string m_Prefs = TestHost.Fresh();
 
         // the level's input: a 60 x 40 field, its right half the goal for the two pigs, a haystack and a jump pad on the left
         private static readonly Vec2[] Fence = { new Vec2(-30, -20), new Vec2(30, -20), new Vec2(30, 20), new Vec2(-30, 20) };
@@ -31,10 +32,7 @@ namespace Game.Tests
 
         public LevelExportTests()
         {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Game.csproj")))
-                root = Path.GetDirectoryName(root);
-            string resources = Path.Combine(root, "002_Scripts/src/Assets/Resources");
+            string resources = TestHost.ResourcesFolder;
             foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
             {
                 string copy = Path.Combine(m_Folder, "Resources", Path.GetRelativePath(resources, file));
@@ -42,17 +40,15 @@ namespace Game.Tests
                 File.Copy(file, copy);
             }
             Device.ResourcesPath = Path.Combine(m_Folder, "Resources");
-            Device.PlayerPrefsPath = Path.Combine(m_Folder, "prefs");
             Directory.SetCurrentDirectory(m_Folder);
         }
 
         public void Dispose()
         {
             Directory.SetCurrentDirectory(m_WorkingFolder);
-            Device.ResourcesPath = m_ResourcesPath;
             Device.Reset();
-            StartTests.ForgetAchievements();
             Directory.Delete(m_Folder, true);
+            File.Delete(m_Prefs);
         }
 
         [Fact]
@@ -96,18 +92,6 @@ namespace Game.Tests
             Do("drag " + Px(new Vec2(10, -30)) + " " + Px(new Vec2(10, 30)) + " 0.5", "wait 3");
             Assert.Equal(Page.GameWon, MasterController.Instance.CurrentPage);
             Assert.Empty(Device.Exceptions);
-        }
-
-        private static void Do(params string[] commands)
-        {
-            foreach (string command in commands)
-                Device.Execute(command, TextWriter.Null);
-        }
-
-        private static string Px(Vec2 physics)
-        {
-            Vector3 s = Camera.main.WorldToScreenPoint(physics.ToWorld());
-            return System.Math.Round(s.x) + " " + System.Math.Round(s.y);
         }
 
         // the authoring scene: the camera, the level's properties, and under their holders the fence and instances of the

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Assets.Scripts;
 using Assets.Scripts.Level.Data;
@@ -13,6 +12,7 @@ using Box2DX.Common;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestHost;
 using Page = MasterController.PageEnum;
 
 namespace Game.Tests
@@ -20,23 +20,12 @@ namespace Game.Tests
     // the levels played from the start as a player would: tap a card, tap to start, draw cuts with drags
     public class PlayTests : IDisposable
     {
-        private readonly string m_Prefs = Path.GetTempFileName();
+        private readonly string m_Prefs = TestHost.Fresh();
         private readonly StringWriter m_Log = new StringWriter();
 
         public void Dispose()
         {
-            Device.Language = SystemLanguage.English;
-            ForgetAchievements();
             File.Delete(m_Prefs);
-        }
-
-        // as in a new process, the achievements service is not yet initialised (so it signs in again)
-        private static void ForgetAchievements()
-        {
-            Type manager = typeof(GameCenterManager);
-            manager.GetField("m_Initialised", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            manager.GetField("m_Authenticated", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            ((System.Collections.IDictionary)manager.GetField("m_Achievements", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         private static MasterController Game { get { return MasterController.Instance; } }
@@ -48,13 +37,6 @@ namespace Game.Tests
         // boots the host's two scenes with the first `beaten` levels of world 0 won with three stars
         private void Boot(int beaten, params string[] prefs)
         {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Game.csproj")))
-                root = Path.GetDirectoryName(root);
-            Device.ResourcesPath = Path.Combine(root, "002_Scripts/src/Assets/Resources");
-            Device.PlayerPrefsPath = m_Prefs;
-            Device.Reset();
-            ForgetAchievements();
             for (int l = 0; l < beaten; l++)
             {
                 PlayerPrefs.SetInt(WorldData.GetLevelName(0, l), 20000);
@@ -62,35 +44,16 @@ namespace Game.Tests
             }
             foreach (string pref in prefs)
                 PlayerPrefs.SetInt(pref.Split('=')[0], int.Parse(pref.Split('=')[1]));
-            Device.RegisterScene(0, "Loader", () => new GameObject("Loader").AddComponent<AndroidObbLoader>());
-            Device.RegisterScene(1, "Main", () =>
-            {
-                var camera = new GameObject("Main Camera", typeof(Camera));
-                camera.tag = "MainCamera";
-                new GameObject("MasterController").AddComponent<MasterController>();
-            });
-            Device.LoadScene(0);
+            TestHost.Boot();
             Do("wait 3");
         }
 
         // runs host commands; returns what they and the game printed
         private string Do(params string[] commands)
         {
-            var output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                foreach (string command in commands)
-                    Device.Execute(command, output);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            string output = TestHost.Do(commands);
             m_Log.Write(output);
-            Assert.Empty(Device.Exceptions);
-            return output.ToString();
+            return output;
         }
 
         private static int Count(string text, string what)
@@ -115,12 +78,6 @@ namespace Game.Tests
             Open(world, level);
             Do("tap 480 320", "wait 1");
             Assert.Equal(Page.Game, Game.CurrentPage);
-        }
-
-        private static string Px(Vec2 physics)
-        {
-            Vector3 s = Camera.main.WorldToScreenPoint(physics.ToWorld());
-            return System.Math.Round(s.x) + " " + System.Math.Round(s.y);
         }
 
         private string Cut(Vec2 from, Vec2 to, float seconds = 0.5f)

@@ -14,14 +14,12 @@ namespace Game.Tests
     {
         private const string Host = "http://crosspromo-int.garroza-digital.example";
         private readonly string m_Folder = Directory.CreateTempSubdirectory("promo").FullName;
+        private readonly string m_Prefs = TestHost.Fresh();
         private readonly StringWriter m_Log = new StringWriter();
         private readonly TextWriter m_Console = Console.Out;
 
         public PromoTests()
         {
-            Device.Language = SystemLanguage.English;
-            Device.PlayerPrefsPath = Path.Combine(m_Folder, "prefs");
-            Device.Reset();
             WWW.AnswersFolder = m_Folder;
             RDWebManager.Enabled = true;
             RDWebManager.AppID = "abc";
@@ -37,6 +35,7 @@ namespace Game.Tests
             Device.Offline = false;
             WWW.AnswersFolder = null;
             Directory.Delete(m_Folder, true);
+            File.Delete(m_Prefs);
         }
 
         private string[] Opened()

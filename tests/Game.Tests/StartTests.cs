@@ -2,77 +2,27 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Assets.Scripts;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestHost;
 
 namespace Game.Tests
 {
     // the start and the menus (issue 6), each job driven from a fresh boot through the device's commands
     public class StartTests : IDisposable
     {
-        private readonly string m_Prefs = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N") + ".prefs");
-        private readonly StringWriter m_Out = new StringWriter();
-        private readonly TextWriter m_Console = Console.Out;
-
-        public StartTests()
-        {
-            string dir = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "002_Scripts")))
-                dir = Path.GetDirectoryName(dir);
-            Device.ResourcesPath = Path.Combine(dir, "002_Scripts/src/Assets/Resources");
-            Device.Language = SystemLanguage.English;
-            Device.PlayerPrefsPath = m_Prefs;
-            Console.SetOut(m_Out);
-            ForgetAchievements();
-        }
+        private readonly string m_Prefs = TestHost.Fresh();
 
         public void Dispose()
         {
-            Console.SetOut(m_Console);
-            ForgetAchievements();
             File.Delete(m_Prefs);
         }
 
-        // a new process would start with GameCenterManager not yet initialised
-        internal static void ForgetAchievements()
+        private static string Boot()
         {
-            Type manager = typeof(GameCenterManager);
-            manager.GetField("m_Initialised", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            manager.GetField("m_Authenticated", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            ((System.Collections.IDictionary)manager.GetField("m_Achievements", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-        }
-
-        // the scenes of example/game
-        private string Boot()
-        {
-            Device.Reset();
-            Device.RegisterScene(0, "Loader", () => new GameObject("AndroidObbLoader").AddComponent<AndroidObbLoader>());
-            Device.RegisterScene(1, "Main", () =>
-            {
-                var camera = new GameObject("Main Camera");
-                camera.tag = "MainCamera";
-                camera.transform.position = new Vector3(0f, 137.5f, 0f);
-                camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
-                camera.AddComponent<Camera>().fieldOfView = 30f;
-                new GameObject("LoadingScreen");
-                new GameObject("MasterController").AddComponent<MasterController>();
-                new GameObject("FpsCounter").AddComponent<GUIText>().gameObject.AddComponent<FpsCounter>();
-            });
-            Device.LoadScene(0);
-            return Do("wait 5");
-        }
-
-        // the output of the commands (the device's answers and the game's log, in order)
-        private string Do(params string[] commands)
-        {
-            int start = m_Out.GetStringBuilder().Length;
-            foreach (string command in commands)
-                Device.Execute(command, m_Out);
-            Assert.Empty(Device.Exceptions);
-            return m_Out.ToString().Substring(start);
+            return TestHost.Boot("wait 5");
         }
 
         private static void SetPrefs(params object[] pairs)
@@ -96,7 +46,7 @@ namespace Game.Tests
             Assert.Contains("[audio] MusicMainMenu (MusicObject)", log);
             Assert.True(Music.isPlaying);
             string screen = Do("wait 1", "screen");
-            Assert.Contains("FpsCounter GUIText rect=0,0,0,0 text=\"60.00\"", screen);
+            Assert.Contains("FpsCounter GUIText rect=10,620,0,0 text=\"60.00\"", screen);
             foreach (string button in new[] { "Play", "Options", "GameCenter", "Imprint", "MoreGames", "News" })
                 Assert.Contains(button + " GUITexture", screen);
             Assert.DoesNotContain("Fade", screen);
