@@ -60,7 +60,8 @@ namespace Game.Tests
             Device.LoadScene(0);
             Device.Wait(4); // LevelEditor exports; its MasterController boots the game shell on the menu
 
-            byte[] bytes = File.ReadAllBytes(@"Q:\FencedIn\Assets\Resources\LevelData\" + name + ".bytes");
+            // the Windows path LevelEditor names is, on Linux, one file of that literal name in the working folder
+            byte[] bytes = File.ReadAllBytes(Directory.GetFiles(".").Single(f => f.EndsWith(@"\Assets\Resources\LevelData\" + name + ".bytes")));
             LevelData read = LevelData.CreateLevelData(bytes);
             Quaternion turn = Quaternion.Euler(read.GameData.CameraRotation); // straight down, the field's +z at the top
             Assert.True((turn * new Vector3(0, 0, 1)).y < -0.9999f && (turn * new Vector3(0, 1, 0)).z > 0.9999f);
