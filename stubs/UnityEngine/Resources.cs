@@ -16,7 +16,7 @@
 // fields/settable properties, or private fields by exact name, are set. Values: numbers (invariant culture),
 // true/false, enum member names, comma lists for Vector2/Vector3/Rect/Color(r,g,b[,a]), "text" with \" and \n
 // escapes, @path for another resource (a GameObject field gets the template, a Transform field its transform, a
-// component field that component of it), arrays and lists as [v1;v2;v3]. Unknown types or keys are an error
+// component field that component of it, a Material field a material showing that texture), arrays and lists as [v1;v2;v3]. Unknown types or keys are an error
 // naming the file and line.
 using System;
 using System.Collections;
@@ -201,6 +201,8 @@ namespace UnityEngine
                 var template = asset as GameObject;
                 if (template != null && type != typeof(GameObject) && typeof(Component).IsAssignableFrom(type))
                     return type == typeof(Transform) ? template.transform : (object)Array.Find(template.m_Components.ToArray(), c => type.IsInstanceOfType(c));
+                if (type == typeof(Material) && asset is Texture)
+                    return new Material { name = asset.name, mainTexture = (Texture)asset };
                 return asset;
             }
             if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))

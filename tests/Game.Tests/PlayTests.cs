@@ -327,10 +327,11 @@ namespace Game.Tests
             Boot(0);
             Open(0, 0);
             Assert.Equal(Page.CutScene, Game.CurrentPage);
-            Do("key Escape", "wait 2");
+            Assert.Contains("[audio] MusicMainMenu", Do("key Escape", "wait 2"));
             Assert.Equal(Page.LevelSelect, Game.CurrentPage);
 
-            Do("tap 480 320", "wait 7");
+            Assert.DoesNotContain("WatchedIntroVideo", Do("tap 480 320", "wait 5.4")); // the intro's clip, then four seconds
+            Do("wait 2.6");
             Assert.Equal(Page.LevelStart, Game.CurrentPage);
             Assert.Contains("text=\"Tutorial\"", Do("screen"));
             Assert.Contains("ACHIEVEMENT_ID_WatchedIntroVideo", m_Log.ToString());
@@ -342,14 +343,18 @@ namespace Game.Tests
             Boot(0);
             Open(0, 0);
             Do("tap 480 320", "wait 2", "tap 480 320", "wait 1");
-            var shown = new List<string>();
-            for (int i = 0; i < 40 && !shown.Contains("10-NowYou"); i++)
+            Func<List<string>> stepThrough = () =>
             {
-                string screen = Do("screen");
-                shown.AddRange(screen.Split('\n').Select(l => l.Split(' ')[0]).Where(n => Regex.IsMatch(n, "^[0-9]+-")).Except(shown));
-                Do("tap 480 320", "wait 1");
-            }
-            Assert.Equal(new[] { "0-Before", "1-Fence", "2-Goal", "3-Pig", "4-Aim", "5-Cut", "6-Demo", "8-GoldFence", "10-NowYou" }, shown);
+                var shown = new List<string>();
+                for (int i = 0; i < 40 && !shown.Contains("10-NowYou"); i++)
+                {
+                    string screen = Do("screen");
+                    shown.AddRange(screen.Split('\n').Select(l => l.Split(' ')[0]).Where(n => Regex.IsMatch(n, "^[0-9]+-")).Except(shown));
+                    Do("tap 480 320", "wait 1");
+                }
+                return shown;
+            };
+            Assert.Equal(new[] { "0-Before", "1-Fence", "2-Goal", "3-Pig", "4-Aim", "5-Cut", "6-Demo", "8-GoldFence", "10-NowYou" }, stepThrough());
             Assert.Equal(4, Count(m_Log.ToString(), "[audio] SfxFenceComplete"));
 
             Do("wait 2");
@@ -360,6 +365,12 @@ namespace Game.Tests
             Do("key Escape", "wait 1", "tap 480 260", "wait 2", "tap 480 320", "wait 2");
             Assert.True(Game.IsPlayingTutorial);
             Assert.Contains("0-Before", Do("screen"));
+
+            stepThrough();
+            CutAlongGoal();
+            Do("wait 2", "tap 710 150", "wait 2", "tap 480 320", "wait 1");
+            string next = Do("screen"); // the star countdown the tutorial hid is back on the next level
+            Assert.All(new[] { "Star1", "Star2", "Star3" }, star => Assert.Contains(star + " GUITexture", next));
         }
     }
 }

@@ -85,18 +85,23 @@ namespace Game.Tests
         public void OptionsTogglesPersistAndALanguageRestartsTheGameInIt()
         {
             Boot();
+            string log = Do("tap 70 70", "wait 1", "tap 75 305", "wait 5");
+            Assert.Contains("[audio] MusicMainMenu (MusicObject)", log); // the same track starts again
+            Assert.Contains("Play GUITexture rect=380,260,200,100 texture=Eng_Play", Do("screen"));
+            Assert.Equal("Eng_FarmSign", GameObject.Find("FarmSign").renderer.material.mainTexture.name);
             Do("tap 70 70", "wait 1", "tap 380 490", "tap 580 490");
             Assert.Equal(0, PlayerPrefs.GetInt("MusicEnabled"));
             Assert.Equal(0, PlayerPrefs.GetInt("SfxEnabled"));
             Assert.False(Music.isPlaying);
 
-            string log = Do("tap 275 305", "wait 5");
+            log = Do("tap 275 305", "wait 5");
             Assert.Contains("load next scene", log);
             Assert.Equal("Frn", PlayerPrefs.GetString("Locale"));
             string screen = Do("tap 70 70", "wait 1", "screen");
             Assert.Contains("ToggleMusic GUITexture rect=300,440,160,100 texture=MusicOff", screen);
             Assert.Contains("ToggleSfx GUITexture rect=500,440,160,100 texture=SfxOff", screen);
             Assert.Contains("LanguageCurrent GUITexture rect=230,260,90,90", screen);
+            Assert.Contains("OptionsHeading GUITexture rect=330,560,300,60 texture=Frn_OptionsHeading", screen);
             Assert.DoesNotContain("[audio] Sfx", screen);
         }
 

@@ -537,7 +537,7 @@ namespace Assets.Scripts
 		{
 			var clip = GetSound(musicTrack).AudioClip;
 			m_MusicSource.volume = MyAudioSource.MUSIC_VOLUME;
-			if(m_MusicSource.clip != clip)
+			if(m_MusicSource.clip != clip || !m_MusicSource.isPlaying)
 			{
 				m_MusicSource.clip = clip;
 				m_MusicSource.volume = MyAudioSource.MUSIC_VOLUME;

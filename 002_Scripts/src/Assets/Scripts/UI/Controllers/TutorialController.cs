@@ -98,6 +98,11 @@ namespace Assets.Scripts.UI.Controllers
             m_MovingObjects.SetActive(true);
             m_Finger.SetActive(true);
 
+            foreach (var star in m_Stars)
+            {
+                star.SetActive(true);
+            }
+
             foreach (var tutMessage in m_TutorialMessages)
             {
                 if (tutMessage != null)
