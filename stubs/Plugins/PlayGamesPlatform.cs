@@ -1,8 +1,10 @@
 // Stand-in for the Google Play Games plug-in (GooglePlayGames.PlayGamesPlatform, and the GooglePlayGames.BasicApi
 // namespace the scripts import): a plain sign-in service on this machine. Activate makes it Social.Active; the local
-// player (the machine's user name) signs in at once; achievement progress and scores are logged and kept in memory
-// while signed in, and LoadAchievements answers the achievements reported so far; the native UIs log that they
-// opened. A reset of the device drops the player and what was reported.
+// player (the machine's user name) signs in, unless the device is offline (StandIn.Device.Offline): then sign-in and
+// every report fail. Each callback is answered on the next frame, as a network service's answer comes back later.
+// Achievement progress and scores are logged and kept in memory while signed in; LoadAchievements answers every
+// achievement this game has on the service (its configuration, held here), completed when reported at 100 during this
+// run; the native UIs log that they opened. A reset of the device drops the player and what was reported.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,6 +17,18 @@ namespace GooglePlayGames
     public class PlayGamesPlatform : ISocialPlatform
     {
         private static PlayGamesPlatform s_Instance;
+
+        // the service's configuration for this game: its achievements, each with the id "ACHIEVEMENT_ID_<name>"
+        private static readonly string[] s_Achievements =
+        {
+            "First3StarGame", "FindOptionScreen", "FindGameCenterScreen", "HitAnAnimalWithTheFence", "CompleteGoalWithDazedAnimal",
+            "CompleteLevelUsingMoreThan20Fences", "CompleteTwoGoalAreasAtTheSameTime", "CompleteThreeGoalAreasAtTheSameTime",
+            "GoalWithTwoAreas", "GoalWithThreeAreas", "KnockTwoAnimalsOutAtTheSameTime", "KnockThreeAnimalsOutAtTheSameTime",
+            "LoseThreeStarsInThreeSeconds", "CompleteTutorial", "CompleteWorld1", "CompleteWorld2", "CompleteWorld3",
+            "WatchedIntroVideo", "World1TwoStarsOrBetterOnEveryLevel", "World1ThreeStarsOnEveryLevel",
+            "World2TwoStarsOrBetterOnEveryLevel", "World2ThreeStarsOnEveryLevel", "World3TwoStarsOrBetterOnEveryLevel",
+            "World3ThreeStarsOnEveryLevel"
+        };
 
         private readonly LocalUser m_LocalUser = new LocalUser();
         private readonly Dictionary<string, double> m_Progress = new Dictionary<string, double>();
@@ -50,10 +64,8 @@ namespace GooglePlayGames
             {
                 return;
             }
-            double kept;
-            m_Progress.TryGetValue(achievementID, out kept);
-            m_Progress[achievementID] = Math.Max(kept, progress);
-            callback(true);
+            m_Progress[achievementID] = Math.Max(Progress(achievementID), progress);
+            Engine.Answer(() => callback(true));
         }
 
         public void ReportScore(long score, string board, Action<bool> callback)
@@ -63,13 +75,17 @@ namespace GooglePlayGames
                 return;
             }
             m_Scores[board] = score;
-            callback(true);
+            Engine.Answer(() => callback(true));
         }
 
         public void LoadAchievements(Action<IAchievement[]> callback)
         {
-            Debug.Log("[social] load achievements: " + m_Progress.Count);
-            callback(m_Progress.Select(p => (IAchievement)new Achievement(p.Key, p.Value)).ToArray());
+            var achievements = new IAchievement[0];
+            if (Reported("load achievements", null))
+            {
+                achievements = s_Achievements.Select(name => (IAchievement)new Achievement("ACHIEVEMENT_ID_" + name, Progress("ACHIEVEMENT_ID_" + name))).ToArray();
+            }
+            Engine.Answer(() => callback(achievements));
         }
 
         public void ShowAchievementsUI()
@@ -87,12 +103,22 @@ namespace GooglePlayGames
             Debug.Log("[social] show leaderboard UI " + leaderboardId);
         }
 
+        private double Progress(string achievementID)
+        {
+            double progress;
+            m_Progress.TryGetValue(achievementID, out progress);
+            return progress;
+        }
+
         private bool Reported(string what, Action<bool> callback)
         {
-            if (!m_LocalUser.authenticated)
+            if (!m_LocalUser.authenticated || StandIn.Device.Offline)
             {
-                Debug.Log("[social] " + what + " failed: not signed in");
-                callback(false);
+                Debug.Log("[social] " + what + " failed: " + (StandIn.Device.Offline ? "offline" : "not signed in"));
+                if (callback != null)
+                {
+                    Engine.Answer(() => callback(false));
+                }
                 return false;
             }
             Debug.Log("[social] " + what);
@@ -105,9 +131,13 @@ namespace GooglePlayGames
 
             public void Authenticate(Action<bool> callback)
             {
-                authenticated = true;
-                Debug.Log("[social] signed in " + Environment.UserName);
-                callback(true);
+                bool online = !StandIn.Device.Offline;
+                Engine.Answer(() =>
+                {
+                    authenticated = online;
+                    Debug.Log(online ? "[social] signed in " + Environment.UserName : "[social] sign-in failed: offline");
+                    callback(online);
+                });
             }
         }
 

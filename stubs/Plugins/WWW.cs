@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.WWW and UnityEngine.AssetBundle. A `file://` address reads that file. An http(s) address
 // is answered from the folder AnswersFolder (env UNITY_WWW_FOLDER): the file at the address's path under it, the
-// query ignored; with no folder the request fails as on an offline device, and with no such file as a 404. The
+// query ignored; with no folder, or while StandIn.Device.Offline is set, the request fails as on an offline device,
+// and with no such file as a 404. The
 // request completes at once (isDone). As an IEnumerator, MoveNext is !isDone, so a coroutine can yield it.
 // LoadFromCacheOrDownload loads the same way; the AssetBundle of a loaded file holds one TextAsset, named after the
 // file, with the file's bytes.
@@ -31,7 +32,7 @@ namespace UnityEngine
                 || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 var uri = new Uri(url);
-                if (string.IsNullOrEmpty(AnswersFolder))
+                if (string.IsNullOrEmpty(AnswersFolder) || StandIn.Device.Offline)
                 {
                     m_Error = "Could not resolve host: " + uri.Host;
                 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's built-in components and assets: Camera (a perspective projection),
 // GeometryUtility, GUITexture/GUIText (screen rects, HitTest), Animation/AnimationState (clips advance with game
-// time; a clip without art is one second long), AudioSource/AudioClip and ParticleSystem (they log when played),
-// Mesh/MeshFilter/Renderer/Material/CombineInstance (they hold their data), Texture/Texture2D/RenderTexture, TextAsset.
+// time; a clip without art is one second long), AudioSource/AudioClip (it logs play, pause and stop), ParticleSystem
+// (it logs when played), Mesh/MeshFilter/Renderer/Material/CombineInstance (they hold their data), Texture/Texture2D/RenderTexture, TextAsset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -282,8 +282,15 @@ namespace UnityEngine
             m_StartTime = Time.s_Time;
         }
 
-        public void Pause() { m_Playing = false; }
-        public void Stop() { m_Playing = false; }
+        public void Pause() { Halt("paused"); }
+        public void Stop() { Halt("stopped"); }
+
+        private void Halt(string how)
+        {
+            if (clip != null)
+                Console.WriteLine("[audio] " + how + " " + clip.name + " (" + gameObject.name + ")");
+            m_Playing = false;
+        }
     }
 
     public sealed class ParticleSystem : Component

@@ -26,6 +26,7 @@ namespace UnityEngine
         internal static bool s_LoadingTemplate;
         private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         private static readonly List<Tuple<MonoBehaviour, string, float>> s_Invokes = new List<Tuple<MonoBehaviour, string, float>>();
+        private static readonly List<Tuple<int, Action>> s_Answers = new List<Tuple<int, Action>>();
         private static readonly List<Object> s_ToDestroy = new List<Object>();
         private static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
         internal static readonly Dictionary<int, Tuple<string, Action>> s_Scenes = new Dictionary<int, Tuple<string, Action>>();
@@ -46,6 +47,7 @@ namespace UnityEngine
             s_Behaviours.Clear();
             s_Coroutines.Clear();
             s_Invokes.Clear();
+            s_Answers.Clear();
             s_ToDestroy.Clear();
             s_Scenes.Clear();
             s_LoadedLevel = s_PendingLevel = -1;
@@ -204,6 +206,19 @@ namespace UnityEngine
                     if (Object.Alive(invoke.Item1))
                         Call(invoke.Item1, invoke.Item2);
                 }
+            foreach (var answer in s_Answers.ToArray())
+                if (Time.s_Frame >= answer.Item1)
+                {
+                    s_Answers.Remove(answer);
+                    try
+                    {
+                        answer.Item2();
+                    }
+                    catch (Exception e)
+                    {
+                        Report(e, "a service's answer");
+                    }
+                }
             StepCoroutines(false);
             foreach (GameObject go in s_Objects.ToArray())
                 if (go.activeInHierarchy)
@@ -328,6 +343,12 @@ namespace UnityEngine
         internal static void Invoke(MonoBehaviour owner, string name, float delay)
         {
             s_Invokes.Add(Tuple.Create(owner, name, Time.s_Time + delay));
+        }
+
+        // a network service's answer: run on the next frame, as it comes back after the call
+        internal static void Answer(Action answer)
+        {
+            s_Answers.Add(Tuple.Create(Time.s_Frame + 1, answer));
         }
 
         // ---- destruction ----

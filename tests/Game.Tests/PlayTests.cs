@@ -251,6 +251,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnOfflineWinIsQueuedAndReportedOnceAtTheNextOnlineStart()
+        {
+            Device.Offline = true;
+            Start(0, 1, 1);
+            CutAlongGoal();
+            Do("wait 2");
+            Assert.Contains("[social] sign-in failed: offline", m_Log.ToString());
+            Assert.DoesNotContain("[social] report", m_Log.ToString());
+            Assert.Matches(@"^\|W01_Tut04:[0-9]+$", PlayerPrefs.GetString("ULBS"));
+            Assert.Equal(1, PlayerPrefs.GetInt("Achievements000")); // First3StarGame
+            PlayerPrefs.Save();
+
+            TestHost.Fresh(m_Prefs); // the next start, online
+            Boot(0);
+            string log = m_Log.ToString().Substring(m_Log.ToString().LastIndexOf("activate Play Games"));
+            Assert.Equal(1, Count(log, "[social] report score LEADERBOARD_ID_W01_Tut04"));
+            Assert.Contains("[social] report progress ACHIEVEMENT_ID_First3StarGame 100", log);
+            Assert.Equal("", PlayerPrefs.GetString("ULBS"));
+        }
+
+        [Fact]
         public void AGoalThatCanNoLongerBeMetEndsTheGameAndSavesNothing()
         {
             // the second sheep has not yet wandered into the goal

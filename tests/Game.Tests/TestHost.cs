@@ -25,13 +25,15 @@ namespace Game.Tests
             return folder;
         }
 
-        // the device as a new process finds it: the repository's resources, English, no scenes, a new temporary
-        // PlayerPrefs file (its path returned, for the caller to delete) and GameCenterManager not yet initialised
-        internal static string Fresh()
+        // the device as a new process finds it: the repository's resources, English, online, no scenes, the given or a
+        // new temporary PlayerPrefs file (its path returned, for the caller to delete) and GameCenterManager not yet
+        // initialised
+        internal static string Fresh(string prefs = null)
         {
-            string prefs = Path.GetTempFileName();
+            prefs = prefs ?? Path.GetTempFileName();
             Device.ResourcesPath = ResourcesFolder;
             Device.Language = SystemLanguage.English;
+            Device.Offline = false;
             Device.PlayerPrefsPath = prefs;
             Device.Reset();
             const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
