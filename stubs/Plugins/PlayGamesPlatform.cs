@@ -83,7 +83,7 @@ namespace GooglePlayGames
             var achievements = new IAchievement[0];
             if (Reported("load achievements", null))
             {
-                achievements = s_Achievements.Select(name => (IAchievement)new Achievement("ACHIEVEMENT_ID_" + name, Progress("ACHIEVEMENT_ID_" + name))).ToArray();
+                achievements = s_Achievements.Select(name => "ACHIEVEMENT_ID_" + name).Select(id => (IAchievement)new Achievement(id, Progress(id))).ToArray();
             }
             Engine.Answer(() => callback(achievements));
         }

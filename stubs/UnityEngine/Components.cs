@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's built-in components and assets: Camera (a perspective projection),
 // GeometryUtility, GUITexture/GUIText (screen rects, HitTest), Animation/AnimationState (clips advance with game
 // time; a clip without art is one second long), AudioSource/AudioClip (it logs play, pause and stop), ParticleSystem
-// (it logs when played), Mesh/MeshFilter/Renderer/Material/CombineInstance (they hold their data), Texture/Texture2D/RenderTexture, TextAsset.
+// (it logs when played), Mesh/MeshFilter/Renderer/Material/CombineInstance (they hold their data),
+// Texture/Texture2D/RenderTexture, TextAsset.
 using System;
 using System.Collections.Generic;
 using System.IO;

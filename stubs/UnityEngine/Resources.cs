@@ -16,8 +16,8 @@
 // fields/settable properties, or private fields by exact name, are set. Values: numbers (invariant culture),
 // true/false, enum member names, comma lists for Vector2/Vector3/Rect/Color(r,g,b[,a]), "text" with \" and \n
 // escapes, @path for another resource (a GameObject field gets the template, a Transform field its transform, a
-// component field that component of it, a Material field a material showing that texture), arrays and lists as [v1;v2;v3]. Unknown types or keys are an error
-// naming the file and line.
+// component field that component of it, a Material field a material showing that texture), arrays and lists as
+// [v1;v2;v3]. Unknown types or keys are an error naming the file and line.
 using System;
 using System.Collections;
 using System.Collections.Generic;
