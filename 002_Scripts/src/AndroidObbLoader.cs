@@ -2,8 +2,9 @@
  * On Android, finds the main and patch expansion files through GooglePlayDownloader and starts a
  * fetch when either is missing. LoadLevel then checks every 0.2 seconds until the main file path
  * appears. It opens that file as an asset bundle once per attempt, guarded by downloadStarted,
- * loads all its assets and switches to NextScene. If the loader scene is still current afterwards,
- * RetrieveObb(true) clears the guard and fetches again. Off Android, NextScene loads at once.
+ * loads all its assets and switches to NextScene. If opening it fails, or the loader scene is still
+ * current afterwards, RetrieveObb(true) clears the guard and fetches again. Off Android, NextScene
+ * loads at once.
  */
 using UnityEngine;
 using System.Collections;
@@ -64,7 +65,7 @@ public class AndroidObbLoader : MonoBehaviour {
 	
 	private void RetrieveObb(bool forceDownload){
 		
-		StopCoroutine(LoadLevel());
+		StopAllCoroutines();
 		// If we're not on Android, just load the next scene
 		if (!GooglePlayDownloader.RunningOnAndroid()){
 			 Debug.Log("load next scene");	
@@ -146,10 +147,13 @@ public class AndroidObbLoader : MonoBehaviour {
 	        {
 	        	
 	   			Debug.Log("wwww error: " + www.error);
+	   			www.Dispose();
+	   			RetrieveObb(true);
    				
 	        }
 	        else
 	        {        
+	        	www.Dispose();
 	        	yield return new WaitForEndOfFrame();
 	      		// Saves the loader scene's index so it can be compared after the scene change.
 	      		int obbScene = Application.loadedLevel;

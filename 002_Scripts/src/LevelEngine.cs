@@ -161,6 +161,7 @@ public class LevelEngine : IGameEventListener
     AddTouchables( m_LevelData.Touchables );
 
     foreach ( GameObject gameObject in m_DisappearOnGameOver ) gameObject.SetActive( false );
+    m_TutorialObjectsVisible = false;
 
     foreach ( Touchable touchable in m_Touchables )
     {
@@ -194,6 +195,7 @@ public class LevelEngine : IGameEventListener
 
     m_CountingSeconds = true;
     m_SecondsElapsed = 0;
+    m_FencesUsed = 0;
     m_MasterController.EnableUi();
   }
 

@@ -42,7 +42,7 @@ public class LevelLoadFade : MonoBehaviour
         {
             time += Time.deltaTime;
             guiTexture.SetAlpha(Mathf.InverseLerp(0, fadeLengthIn, time));
-            yield return new WaitForSeconds(TIME_BETWEEN_FRAMES);
+            yield return null;
         }
         guiTexture.SetAlpha(1);
         yield return new WaitForSeconds(TIME_BETWEEN_FRAMES);
@@ -54,7 +54,7 @@ public class LevelLoadFade : MonoBehaviour
         {
             time += Time.deltaTime;
             guiTexture.SetAlpha(Mathf.InverseLerp(fadeLengthOut, 0, time));
-            yield return new WaitForSeconds(TIME_BETWEEN_FRAMES);
+            yield return null;
         }
         guiTexture.SetAlpha(0);
         yield return new WaitForSeconds(TIME_BETWEEN_FRAMES);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Scripts.Level.Game;
+using Assets.Scripts.Level.Unity;
 using Assets.Scripts.SimpleCollision;
 using Assets.Scripts.UI;
 using Box2DX.Common;
@@ -127,6 +128,26 @@ namespace Game.Tests
             Assert.True(MyCollision.CheckPointOnLineIsWithinLine(start, end, new Vec2(5, 0)));
         }
 
+        // a point below a line running along +X is on its right, by both side tests
+        [Fact]
+        public void BothSideTestsAgreeWhichSideOfALineAPointIsOn()
+        {
+            var start = new Vec2(0, 0);
+            var end = new Vec2(10, 0);
+            Assert.True(new MyCollision().IsPointToRightOfLine(start, end, new Vec2(5, -1)));
+            Assert.Equal(MyCollision.Direction.Right, MyCollision.DirectionPointToLine(start, end, new Vec2(5, -1)));
+            Assert.Equal(MyCollision.Direction.Left, MyCollision.DirectionPointToLine(start, end, new Vec2(5, 1)));
+        }
+
+        // two fence lines in line, meeting end to end at a post that is off by a rounding error, stay two lines
+        [Fact]
+        public void FenceLinesMeetingEndToEndAreNotJoined()
+        {
+            Vec2 start, end;
+            Assert.False(FenceLine.AreJoined(new FenceLine(new Vec2(0, 0), new Vec2(10, 0)),
+                new FenceLine(new Vec2(10.000001f, 0), new Vec2(20, 0)), out start, out end));
+        }
+
         [Fact]
         public void LineTransformRoundTripsBetweenLocalAndGlobal()
         {
@@ -144,6 +165,12 @@ namespace Game.Tests
             var sorter = new TriangleCcwSorter { Centre = new Vec2(0, 0) };
             Assert.True(sorter.Compare(new Vec2(1, 0.1f), new Vec2(0.1f, 1)) < 0);
             Assert.True(sorter.Compare(new Vec2(0.1f, 1), new Vec2(1, 0.1f)) > 0);
+
+            // the half to the left of a centre off the origin comes first, and a point is level with itself
+            sorter.Centre = new Vec2(10, 0);
+            Assert.True(sorter.Compare(new Vec2(9, 1), new Vec2(11, 1)) < 0);
+            Assert.True(sorter.Compare(new Vec2(11, 1), new Vec2(9, 1)) > 0);
+            Assert.Equal(0, sorter.Compare(new Vec2(11, 1), new Vec2(11, 1)));
         }
     }
 }

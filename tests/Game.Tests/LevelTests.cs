@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Assets.Scripts.Level;
 using Assets.Scripts.Level.Data;
@@ -50,6 +51,13 @@ namespace Game.Tests
             Assert.Equal(0.8f, back.CircleStaticColliders.Single().Restitution);
             Assert.Equal(4, back.LinesStaticColliders.Single().Points.Length);
             Assert.Equal(TouchableData.TouchableTypeEnum.Jump, back.Touchables.Single().Type);
+
+            // the default camera position, turned: the turn is kept
+            var stream = new MemoryStream();
+            new GameData("Grass01", new[] { 90, 60, 30 }, new Dictionary<string, string>(), "Light01",
+                new Vector3(0, 137.5f, 0), new Vector3(80, 0, 0)).Serialise(new BinaryWriter(stream));
+            stream.Position = 0;
+            Assert.Equal(new Vector3(80, 0, 0), new GameData(new BinaryReader(stream)).CameraRotation);
         }
 
         [Fact]

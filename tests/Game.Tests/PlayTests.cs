@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Assets.Scripts;
 using Assets.Scripts.Level.Data;
@@ -204,6 +205,7 @@ namespace Game.Tests
             Assert.True(Animals.All(a => a.Position.X > -24));
             Do("wait 1");
             Assert.Equal(Page.GameWon, Game.CurrentPage);
+            Assert.All(Animals, a => Assert.Equal(a.Position, a.RenderPosition)); // drawn where it landed
         }
 
         [Fact]
@@ -271,6 +273,22 @@ namespace Game.Tests
             Assert.Equal("", PlayerPrefs.GetString("ULBS"));
         }
 
+        // a gold (uncuttable) fence crossing a goal's edge is split there by the tidy-up, and both halves stay gold
+        [Fact]
+        public void AnUncuttableFenceSplitAtAGoalsEdgeStaysUncuttable()
+        {
+            Start(0, 1, 1);
+            float x = Level.GoalAreas[0].ActualPoints.Max(p => p.X), y = Level.GoalAreas[0].ActualPoints.Average(p => p.Y);
+            var area = new FencedArea(new[] { new Vec2(x - 2, y), new Vec2(x + 10, y), new Vec2(x + 10, y + 5), new Vec2(x - 2, y + 5) },
+                new Dictionary<int, bool> { { 0, true } }, Level);
+            var creator = (IFenceModelCreator)typeof(LevelEngine).GetField("m_FenceModelCreator", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(Game.LevelEngine);
+
+            area.TidyUp(creator, Level.GoalAreas, Level, false);
+            Assert.Equal(x, area.FenceLines[1].Start.X, 3); // split at the goal's edge
+            Assert.All(area.FenceLines.Take(2), line => Assert.True(line.Uncuttable));
+        }
+
         [Fact]
         public void AGoalThatCanNoLongerBeMetEndsTheGameAndSavesNothing()
         {
@@ -311,6 +329,7 @@ namespace Game.Tests
 
             Assert.Equal(Page.LevelStart, Game.CurrentPage);
             Assert.Equal(0f, Game.LevelEngine.FinalTimeTaken);
+            Assert.Equal(0, Game.LevelEngine.FencesUsed);
             Assert.True(Level.Areas.Single().Points.Max(p => p.X) > 30);
             Assert.Equal(start, Animals[0].Position);
         }

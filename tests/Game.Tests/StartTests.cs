@@ -38,11 +38,12 @@ namespace Game.Tests
         public void BootFadesInTheTitlePageWithMenuMusicAndTheSystemLanguage()
         {
             Device.Language = SystemLanguage.German;
-            string log = Boot();
+            string log = TestHost.Boot("wait 1.5");
+            Assert.Null(GameObject.Find("LoadingScreen")); // destroyed when the one-second fade reached white
+            log += Do("wait 3.5");
 
             Assert.Contains("load next scene", log);
             Assert.Null(GameObject.Find("AndroidObbLoader"));
-            Assert.Null(GameObject.Find("LoadingScreen")); // destroyed when the fade reached white
             Assert.Contains("[audio] MusicMainMenu (MusicObject)", log);
             Assert.True(Music.isPlaying);
             string screen = Do("wait 1", "screen");
@@ -51,6 +52,22 @@ namespace Game.Tests
                 Assert.Contains(button + " GUITexture", screen);
             Assert.DoesNotContain("Fade", screen);
             Assert.Equal("Ger", PlayerPrefs.GetString("Locale"));
+        }
+
+        // the pages' animator: an animation, or a finished-callback, started from a callback runs in its turn
+        [Fact]
+        public void AnimationsAndCallbacksStartedFromACallbackRun()
+        {
+            var animator = new Assets.Scripts.UI.Animator();
+            GUITexture first = new GameObject("First").AddComponent<GUITexture>(), second = new GameObject("Second").AddComponent<GUITexture>();
+            bool chained = false;
+            animator.Animate(first, 100, 0, 10, 0, texture => animator.Animate(second, 100, 0, 10, 0, null, false), false);
+            animator.SetOnFinishedAnimatingCallback(() => animator.SetOnFinishedAnimatingCallback(() => chained = true));
+            for (int frame = 0; frame < 3; frame++)
+                animator.Update(1);
+
+            Assert.Equal(10, second.pixelInset.x);
+            Assert.True(chained);
         }
 
         [Fact]

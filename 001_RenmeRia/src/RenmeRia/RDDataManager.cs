@@ -55,7 +55,7 @@ namespace RenmeRia
 			case SystemLanguage.Czech:
 				return "cs";
 			case SystemLanguage.Greek:
-				return "gr";
+				return "el";
 			case SystemLanguage.Portuguese:
 				return "pt";
 			case SystemLanguage.Russian:

@@ -79,6 +79,7 @@ namespace RenmeRia
 			} else if (www.bytes != null) {
 				json = System.Text.Encoding.UTF8.GetString(www.bytes);
 			}
+			www.Dispose();
 
 
 			if (json == null) {

@@ -2,6 +2,7 @@ namespace Assets.Scripts
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Text;
     using System.Text.RegularExpressions;
     using GooglePlayGames;
@@ -354,7 +355,8 @@ namespace Assets.Scripts
         {
             foreach (var achievement in achievements)
             {
-                var convertedAchievementEnum = EnumConverter<AchievementsEnum>.Convert(achievement.id);
+                var achievementName = m_AchievementIds.First(pair => pair.Value == achievement.id).Key;
+                var convertedAchievementEnum = EnumConverter<AchievementsEnum>.Convert(achievementName);
                 if (!achievement.completed && m_Achievements[convertedAchievementEnum])
                 {
                     Social.ReportProgress(GetAchievementId(convertedAchievementEnum), 100.0, success => { });

@@ -147,6 +147,7 @@ namespace Assets.Scripts
 			RenderTexture.active = null;
 			Object.Destroy(originalRenderTexture);
 			byte[] bytes2 = screenShot2.EncodeToPNG();
+			Object.Destroy(screenShot2);
 			File.WriteAllBytes(fileName, bytes2);
 		}
 	}

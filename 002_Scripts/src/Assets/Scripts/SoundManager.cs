@@ -438,7 +438,7 @@ namespace Assets.Scripts
 		{
 			var originalVolume = source.volume;
 			var i = 0.0f;
-			var step = originalVolume / timer;
+			var step = 1.0f / timer;
 			while(i<=1.0f)
 			{
 				i += step * Time.deltaTime;
@@ -536,11 +536,11 @@ namespace Assets.Scripts
 		public static void PlayMusic(SoundEffectEnum musicTrack, MasterController controller)
 		{
 			var clip = GetSound(musicTrack).AudioClip;
-			m_MusicSource.volume = MyAudioSource.MUSIC_VOLUME;
+			m_MusicSource.volume = GetMusicVolume(musicTrack);
 			if(m_MusicSource.clip != clip || !m_MusicSource.isPlaying)
 			{
 				m_MusicSource.clip = clip;
-				m_MusicSource.volume = MyAudioSource.MUSIC_VOLUME;
+				m_MusicSource.volume = GetMusicVolume(musicTrack);
 				m_MusicSource.Play();
 			}
 			

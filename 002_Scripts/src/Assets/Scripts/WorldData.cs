@@ -245,7 +245,7 @@ namespace Assets.Scripts
                 // Set complete for this world, if this is the last level of the world.
                 if (levelNumber == GetNumLevels(worldNumber) - 1)
                 {
-                    PlayerPrefConstants.SetInt("W" + worldNumber.ToString("00") + "_Complete", 1);
+                    PlayerPrefConstants.SetInt("W" + worldNumber.ToString("00") + "_Complete", bestTime == -1 ? 0 : 1);
                 }
 
                 PlayerPrefConstants.SetInt(GetLevelName(worldNumber, levelNumber), bestTime);
@@ -292,11 +292,11 @@ namespace Assets.Scripts
         /// sorted smallest number (lowest time) to highest.
         public static int CalculateStars(int timeTaken, List<int> starTargetTimes)
         {
-            for (int ix = starTargetTimes.Count - 1; ix >= 0; ix--)
+            for (int ix = 0; ix < starTargetTimes.Count; ix++)
             {
                 if (timeTaken <= starTargetTimes[ix])
                 {
-                    return ix + 1;
+                    return starTargetTimes.Count - ix;
                 }
             }
             return 0;

@@ -14,8 +14,8 @@ namespace Assets.Scripts.MyMath
 
         public static bool Overlap(List<Vec2> poly1, List<Vec2> poly2)
         {
-            int poly1Count = poly1.Count - 1;
-            int poly2Count = poly2.Count - 1;
+            int poly1Count = poly1.Count;
+            int poly2Count = poly2.Count;
 
             for (int i = 0; i < (poly1Count + poly2Count); ++i)
             {

@@ -34,7 +34,7 @@ namespace Assets.Scripts.UI
         public void Update(float delta)
         {
             var animatedThisFrame = new List<AnimateThis>();
-            foreach (var ani in m_AnimateList)
+            foreach (var ani in m_AnimateList.ToArray())
             {
                 var newPos = new Vector2(Move(ani.Targetx, ani.Currentx, ani.Speed, delta), Move(ani.Targety, ani.Currenty, ani.Speed, delta));
                 ani.SetPosition(newPos);
@@ -55,8 +55,9 @@ namespace Assets.Scripts.UI
 
             if (!IsAnimating && m_FinishedAnimatingCallback != null)
             {
-                m_FinishedAnimatingCallback();
+                var finishedAnimatingCallback = m_FinishedAnimatingCallback;
                 m_FinishedAnimatingCallback = null;
+                finishedAnimatingCallback();
             }
         }
 

@@ -21,10 +21,12 @@ namespace Assets.Scripts.UI
 
   public int Compare(Vec2 a, Vec2 b)
   {
-   if (a.X >= 0 && b.X < 0)
+   if (a.X - m_Centre.X >= 0 && b.X - m_Centre.X < 0)
     return 1;
-   if (a.X == 0 && b.X == 0)
-    return a.Y > b.Y ? 1 : -1;
+   if (a.X - m_Centre.X < 0 && b.X - m_Centre.X >= 0)
+    return -1;
+   if (a.X - m_Centre.X == 0 && b.X - m_Centre.X == 0)
+    return a.Y.CompareTo(b.Y);
 
    float theta = (a.X - m_Centre.X) * (b.Y - m_Centre.Y) - (b.X - m_Centre.X) * (a.Y - m_Centre.Y);
    if (theta < 0)
@@ -34,7 +36,7 @@ namespace Assets.Scripts.UI
 
    float dista = (a.X - m_Centre.X) * (a.X - m_Centre.X) + (a.Y - m_Centre.Y) * (a.Y - m_Centre.Y);
    float distb = (b.X - m_Centre.X) * (b.X - m_Centre.X) + (b.Y - m_Centre.Y) * (b.Y - m_Centre.Y);
-   return dista > distb ? 1 : -1;
+   return dista.CompareTo(distb);
   }
  }
 }

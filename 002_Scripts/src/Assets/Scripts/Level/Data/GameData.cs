@@ -100,7 +100,7 @@ namespace Assets.Scripts.Level.Data
 
             bw.Write(m_LevelLightName);
 
-            if (CameraPosition != DEFAULT_CAMERA_POSITION)
+            if (CameraPosition != DEFAULT_CAMERA_POSITION || CameraRotation != DEFAULT_CAMERA_ROTATION)
             {
                 bw.Write(false);
                 CameraPosition.Serialise(bw);

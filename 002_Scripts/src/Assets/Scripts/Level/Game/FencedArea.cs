@@ -215,7 +215,7 @@ namespace Assets.Scripts.Level.Game
                     m_Points.Add(newPoint1);
                     m_Points.Add(newPoint2);
                     m_FenceLines.Add(new FenceLine(prevInsert, newPoint1, fencedLevel, 
-                        false, m_UncuttableLines.ContainsKey(m_Points.Count - 2)));
+                        false, m_UncuttableLines.ContainsKey(intersectFromIndex - 2)));
                     m_FenceLines.Add(new FenceLine(newPoint1, newPoint2, fencedLevel, false, false));
                     m_FenceLines.Add(new FenceLine(newPoint2, nextInsert, fencedLevel, false, false));
                 }
@@ -532,7 +532,7 @@ namespace Assets.Scripts.Level.Game
                                 var originalEnd = fenceline.End;
                                 fenceline.Adjust(fenceline.Start, collisionPoint, modelCreator);
                                 var newInGoalFenceline = new FenceLine(collisionPoint, originalEnd, fencedLevel, 
-                                    false, fenceline.Uncuttable);
+                                    fenceline.Uncuttable, fenceline.Uncuttable);
                                 m_FenceLines.Insert(pointIndex + 1, newInGoalFenceline);
                                 if (aInside && !goalArea.IsComplete)
                                 {

@@ -452,10 +452,13 @@ namespace Assets.Scripts.Level.Game
             }
 
             MeshFilter postHolder = this.m_FenceLineRoot.PostHolderMeshFilter;
+            UnityEngine.Object.Destroy(postHolder.sharedMesh);
             postHolder.mesh = null;
             MeshFilter goalPostHolder = this.m_FenceLineRoot.PostsInsideGoalHolderMeshFilter;
+            UnityEngine.Object.Destroy(goalPostHolder.sharedMesh);
             goalPostHolder.mesh = null;
             MeshFilter shadowHolder = this.m_FenceLineRoot.ShadowHolderMeshFilter;
+            UnityEngine.Object.Destroy(shadowHolder.sharedMesh);
             shadowHolder.mesh = null;
 
             MeshFilter[] meshFilters = this.m_FenceLineRoot.ObjectHolder.GetComponentsInChildren<MeshFilter>();

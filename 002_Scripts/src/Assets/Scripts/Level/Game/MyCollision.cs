@@ -52,7 +52,7 @@ namespace Assets.Scripts.Level.Game
             if (Math.Abs(det) < EPSILON)
                 return Direction.OnLine;
 
-            if (det > 0)
+            if (det < 0)
                 return Direction.Right;
 
             return Direction.Left;

@@ -215,8 +215,8 @@ namespace Assets.Scripts.Level.Unity
                 {
                     if (a)
                     {
-                        if (otherFenceLine.Start == fenceLine.Start ||
-                            otherFenceLine.Start == fenceLine.End)
+                        if (otherFenceLine.Start.EqualWithTolerance(fenceLine.Start) ||
+                            otherFenceLine.Start.EqualWithTolerance(fenceLine.End))
                         {
                             startExtent = new Vec2(0, 0);
                             endExtent = new Vec2(0, 0);
@@ -226,8 +226,8 @@ namespace Assets.Scripts.Level.Unity
 
                     if (b)
                     {
-                        if (otherFenceLine.End == fenceLine.Start ||
-                            otherFenceLine.End == fenceLine.End)
+                        if (otherFenceLine.End.EqualWithTolerance(fenceLine.Start) ||
+                            otherFenceLine.End.EqualWithTolerance(fenceLine.End))
                         {
                             startExtent = new Vec2(0, 0);
                             endExtent = new Vec2(0, 0);

@@ -215,17 +215,19 @@ namespace Assets.Scripts.Level.Unity
         {
             if (m_MovingObjectState != MovingObjectState.Complete)
             {
+                var wasJumping = m_MovingObjectState == MovingObjectState.Jumping;
                 m_PhysicsData.SetStatic(false);
                 m_PhysicsData.Velocity = m_LastVelocity;
                 DestroyStars();
                 OnStationary();
 
-                if (m_MovingObjectState != MovingObjectState.Jumping)
+                if (!wasJumping)
                 {
                     return true; //invoked twice otherwise
                 }
 
                 m_RenderOffset.SetZero();
+                return true; // a landing too: LevelEngine checks for a win on it
             }
             return false;
         }
@@ -275,6 +277,7 @@ namespace Assets.Scripts.Level.Unity
                 case MovingObjectState.Jumping:
                 case MovingObjectState.Complete:
                 case MovingObjectState.Dazed:
+                case MovingObjectState.InContainer:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -304,6 +307,7 @@ namespace Assets.Scripts.Level.Unity
                 case MovingObjectState.Jumping:
                 case MovingObjectState.Complete:
                 case MovingObjectState.Dazed:
+                case MovingObjectState.InContainer:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
