@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.WWW and UnityEngine.AssetBundle. A `file://` address reads that file. An http(s) address
 // is answered from the folder AnswersFolder (env UNITY_WWW_FOLDER): the file at the address's path under it, the
 // query ignored; with no folder, or while StandIn.Device.Offline is set, the request fails as on an offline device,
-// and with no such file as a 404. The
-// request completes at once (isDone). As an IEnumerator, MoveNext is !isDone, so a coroutine can yield it.
+// and with no such file as a 404. The request completes at once (isDone). As an IEnumerator, MoveNext is !isDone, so
+// a coroutine can yield it.
 // LoadFromCacheOrDownload loads the same way; the AssetBundle of a loaded file holds one TextAsset, named after the
 // file, with the file's bytes.
 using System;

@@ -221,13 +221,12 @@ namespace Assets.Scripts.Level.Unity
                 DestroyStars();
                 OnStationary();
 
-                if (!wasJumping)
+                if (wasJumping)
                 {
-                    return true; //invoked twice otherwise
+                    m_RenderOffset.SetZero();
                 }
 
-                m_RenderOffset.SetZero();
-                return true; // a landing too: LevelEngine checks for a win on it
+                return true; // a restart after a daze or a landing: LevelEngine checks for a win on it
             }
             return false;
         }
