@@ -54,9 +54,9 @@ namespace Assets.Scripts.Level.Data
 
             bw.Write((byte)m_UncuttableLines.Count);
 
-            foreach (var unCuttableLength in m_UncuttableLines)
+            foreach (var uncuttableLine in m_UncuttableLines)
             {
-                bw.Write((byte)unCuttableLength.Key);
+                bw.Write((byte)uncuttableLine.Key);
             }
         }
     }

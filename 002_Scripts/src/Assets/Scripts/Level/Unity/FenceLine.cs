@@ -179,31 +179,31 @@ namespace Assets.Scripts.Level.Unity
             if (MyCollision.IsPointOnLine(fenceLine.Start, fenceLine.End, otherFenceLine.Start) &&
                 MyCollision.IsPointOnLine(fenceLine.Start, fenceLine.End, otherFenceLine.End))
             {
-                bool a = (!otherFenceLine.Start.EqualWithTolerance(fenceLine.Start) &&
+                bool otherStartInLine = (!otherFenceLine.Start.EqualWithTolerance(fenceLine.Start) &&
                           !otherFenceLine.Start.EqualWithTolerance(fenceLine.End)) ?
                          MyCollision.CheckPointOnLineIsWithinLine(fenceLine.Start, fenceLine.End,
                              otherFenceLine.Start) : true;
-                bool b = (!otherFenceLine.End.EqualWithTolerance(fenceLine.Start) &&
+                bool otherEndInLine = (!otherFenceLine.End.EqualWithTolerance(fenceLine.Start) &&
                           !otherFenceLine.End.EqualWithTolerance(fenceLine.End)) ?
                          MyCollision.CheckPointOnLineIsWithinLine(fenceLine.Start, fenceLine.End, otherFenceLine.End) : true;
 
-                if (a && b)
+                if (otherStartInLine && otherEndInLine)
                 {
                     startExtent = fenceLine.m_Start;
                     endExtent = fenceLine.m_End;
                     return true;
                 }
 
-                bool c = (!fenceLine.Start.EqualWithTolerance(otherFenceLine.Start) &&
+                bool startInOtherLine = (!fenceLine.Start.EqualWithTolerance(otherFenceLine.Start) &&
                           !fenceLine.Start.EqualWithTolerance(otherFenceLine.End)) ?
                          MyCollision.CheckPointOnLineIsWithinLine(otherFenceLine.Start, otherFenceLine.End,
                              fenceLine.Start) : true;
-                bool d = (!fenceLine.End.EqualWithTolerance(otherFenceLine.Start) &&
+                bool endInOtherLine = (!fenceLine.End.EqualWithTolerance(otherFenceLine.Start) &&
                           !fenceLine.End.EqualWithTolerance(otherFenceLine.End)) ?
                          MyCollision.CheckPointOnLineIsWithinLine(otherFenceLine.Start, otherFenceLine.End,
                              fenceLine.End) : true;
 
-                if (c && d)
+                if (startInOtherLine && endInOtherLine)
                 {
                     startExtent = otherFenceLine.m_Start;
                     endExtent = otherFenceLine.m_End;
@@ -211,9 +211,9 @@ namespace Assets.Scripts.Level.Unity
                 }
 
                 // Does start of fenceline and the end or start of otherline intersect
-                if (a || b)
+                if (otherStartInLine || otherEndInLine)
                 {
-                    if (a)
+                    if (otherStartInLine)
                     {
                         if (otherFenceLine.Start.EqualWithTolerance(fenceLine.Start) ||
                             otherFenceLine.Start.EqualWithTolerance(fenceLine.End))
@@ -224,7 +224,7 @@ namespace Assets.Scripts.Level.Unity
                         }
                     }
 
-                    if (b)
+                    if (otherEndInLine)
                     {
                         if (otherFenceLine.End.EqualWithTolerance(fenceLine.Start) ||
                             otherFenceLine.End.EqualWithTolerance(fenceLine.End))
@@ -235,13 +235,13 @@ namespace Assets.Scripts.Level.Unity
                         }
                     }
 
-                    if (b && d)
+                    if (otherEndInLine && endInOtherLine)
                     {
                         startExtent = fenceLine.Start;
                         endExtent = otherFenceLine.Start;
                         return true;
                     }
-                    if (a && c)
+                    if (otherStartInLine && startInOtherLine)
                     {
                         startExtent = fenceLine.End;
                         endExtent = otherFenceLine.End;
@@ -249,13 +249,13 @@ namespace Assets.Scripts.Level.Unity
                     }
 
 
-                    if (a)
+                    if (otherStartInLine)
                     {
                         startExtent = fenceLine.Start;
                         endExtent = otherFenceLine.End;
                         return true;
                     }
-                    if (c)
+                    if (startInOtherLine)
                     {
                         startExtent = otherFenceLine.Start;
                         endExtent = fenceLine.End;
@@ -389,8 +389,8 @@ namespace Assets.Scripts.Level.Unity
             GameObject[] copy = new GameObject[m_Models.Count];
 
             int i = 0;
-            explodingCuttingFenceParent.transform.position = m_Models[0].Transform.parent.transform.position;
-            explodingCuttingFenceParent.transform.rotation = m_Models[0].Transform.parent.transform.rotation;
+            explodingCuttingFenceParent.transform.position = m_Models[0].Transform.parent.position;
+            explodingCuttingFenceParent.transform.rotation = m_Models[0].Transform.parent.rotation;
             foreach (PreAllocatedFencePost post in m_Models)
             {
                 GameObject go = (GameObject)UnityEngine.Object.Instantiate(explodeModel);
@@ -410,8 +410,8 @@ namespace Assets.Scripts.Level.Unity
         public void ExplodeVisibleFence(GameObject[] explodingModels, GameObject explodingCuttingFenceParent)
         {
             int i = 0;
-            explodingCuttingFenceParent.transform.position = m_Models[0].Transform.parent.transform.position;
-            explodingCuttingFenceParent.transform.rotation = m_Models[0].Transform.parent.transform.rotation;
+            explodingCuttingFenceParent.transform.position = m_Models[0].Transform.parent.position;
+            explodingCuttingFenceParent.transform.rotation = m_Models[0].Transform.parent.rotation;
 
             foreach (PreAllocatedFencePost post in m_Models)
             {
@@ -419,8 +419,8 @@ namespace Assets.Scripts.Level.Unity
                 if (post.IsVisible)
                 {
                     go.renderer.enabled = true;
-                    Animation play = explodingModels[i].GetComponent<Animation>();
-                    play.Play();
+                    Animation animation = go.GetComponent<Animation>();
+                    animation.Play();
                 }
                 else
                 {

@@ -184,13 +184,12 @@ namespace Assets.Scripts.Level.Unity
             // ensure we have enough particle systems
             while (m_NewPostsParticleSystems.Count < newPosts.Count)
             {
-                GameObject moo = UnityEngine.Object.Instantiate(m_NewPostParticleSystemTemplate) as GameObject;
-                m_NewPostsParticleSystems.Add(moo.GetComponent<ParticleSystem>());
+                GameObject particleSystemObject = UnityEngine.Object.Instantiate(m_NewPostParticleSystemTemplate) as GameObject;
+                m_NewPostsParticleSystems.Add(particleSystemObject.GetComponent<ParticleSystem>());
             }
             for (int i = 0; i < newPosts.Count; i++)
             {
-                Vec2 start = newPosts[i];
-                Vector3 position = start.ToWorld();
+                Vector3 position = newPosts[i].ToWorld();
                 m_NewPostsParticleSystems[i].transform.position = position;
                 m_NewPostsParticleSystems[i].transform.rotation = UnityExtensions.GameOrientation(position, 0f);
                 m_NewPostsParticleSystems[i].Play();
@@ -225,8 +224,7 @@ namespace Assets.Scripts.Level.Unity
             float angle = Mathf.Atan2(-diffPosition.z, diffPosition.x) * Mathf.Rad2Deg;
             float distanceOfFence = diff.Length();
 
-            Vector3 worldPosition = start.ToWorld();
-            m_CuttingFenceLineRootTransform.rotation = UnityExtensions.GameOrientation(worldPosition, angle);
+            m_CuttingFenceLineRootTransform.rotation = UnityExtensions.GameOrientation(startPos, angle);
             m_CuttingLine.ShowFenceLength(distanceOfFence, true, m_CuttingLineEndPost);
         }
 

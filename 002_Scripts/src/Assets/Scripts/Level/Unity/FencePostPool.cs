@@ -27,8 +27,8 @@ namespace Assets.Scripts.Level.Unity
 
         private void Allocate()
         {
-            GameObject mine = (GameObject)UnityEngine.Object.Instantiate(m_Template);
-            PreAllocatedFencePost newModel = new PreAllocatedFencePost(mine.transform, m_Type);
+            GameObject instance = (GameObject)UnityEngine.Object.Instantiate(m_Template);
+            PreAllocatedFencePost newModel = new PreAllocatedFencePost(instance.transform, m_Type);
             newModel.DisableRendering(false);
             m_Pool.Add(newModel);
             newModel.Transform.parent = m_Holder;

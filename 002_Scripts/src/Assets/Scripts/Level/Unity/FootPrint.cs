@@ -21,7 +21,7 @@ namespace Assets.Scripts.Level.Unity
 
         public void Init(float velocityScalar, Vector3 position, Quaternion rotation)
         {
-            m_RenderingFootprint = velocityScalar <= 25f;
+            m_RenderingFootprint = velocityScalar <= MovingObject.SPEED_FOR_SMOKE;
 
             if (m_RenderingFootprint)
             {

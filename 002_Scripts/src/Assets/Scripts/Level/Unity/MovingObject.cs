@@ -539,8 +539,7 @@ namespace Assets.Scripts.Level.Unity
 
             m_PositionLastUpdate = Position;
 
-            float velocityScalarSquared = Velocity.LengthSquared();
-            UpdatePositionAndRotation(velocityScalarSquared);
+            UpdatePositionAndRotation(Velocity.LengthSquared());
 
             Transform shadowTransform = model.Transform.FindChild("Shadow");
             m_ShadowAnimation = shadowTransform.GetComponent<Animation>();

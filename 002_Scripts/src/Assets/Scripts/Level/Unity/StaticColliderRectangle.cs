@@ -27,10 +27,9 @@ namespace Assets.Scripts.Level.Unity
 
       for ( int i = 0; i < positions.Length; i++ )
       {
-        int current = i;
-        int next = ( current + 1 ) % positions.Length;
+        int next = ( i + 1 ) % positions.Length;
 
-        m_Lines.Add( CollisionLine.Create( positions[current], positions[next] ) );
+        m_Lines.Add( CollisionLine.Create( positions[i], positions[next] ) );
       }
 
       m_Animation = gameObject.transform.GetChild( 0 ).animation;
