@@ -20,7 +20,7 @@ public class FpsCounter : MonoBehaviour
 
         if (m_Timeleft <= 0.0)
         {
-            guiText.text = string.Empty + (m_Accum / m_Frames).ToString("f2");
+            guiText.text = (m_Accum / m_Frames).ToString("f2");
             m_Timeleft = UPDATE_INTERVAL;
             m_Accum = 0.0f;
             m_Frames = 0;

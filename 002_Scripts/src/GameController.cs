@@ -11,14 +11,14 @@ public class GameController : Assets.Scripts.UI.Controllers.IScreenController
 
 #region private data members
 
-	private readonly global::UnityEngine.GameObject[] m_StarGameObjects = new global::UnityEngine.GameObject[STAR_COUNT];
+	private readonly GameObject[] m_StarGameObjects = new GameObject[STAR_COUNT];
 	private readonly StarHolder[] m_Stars = new StarHolder[STAR_COUNT];
 	private float m_CurrentStarAnimationSpeed;
-	private Assets.Scripts.FenceDrawer m_FenceDrawer;
+	private FenceDrawer m_FenceDrawer;
 	private bool m_Escaped = true;
 	private bool m_LevelLoadedAndNotEntered;
 	private Assets.Scripts.UI.Controllers.TutorialController m_TutorialController;
-	private global::UnityEngine.GameObject m_DisabledScenery;
+	private GameObject m_DisabledScenery;
 
 #endregion
 
@@ -26,7 +26,7 @@ public class GameController : Assets.Scripts.UI.Controllers.IScreenController
 
 	private class StarHolder
 	{
-		private readonly global::UnityEngine.GameObject m_Star;
+		private readonly GameObject m_Star;
 		private bool m_Complete;
 		private float m_SpeedWhenAnimating;
 		private bool m_Animating;
@@ -37,7 +37,7 @@ public class GameController : Assets.Scripts.UI.Controllers.IScreenController
 		private float m_PauseTime;
 
 		public StarHolder(
-			global::UnityEngine.GameObject star, float endTime, float startTime)
+			GameObject star, float endTime, float startTime)
 		{
 			var wasActive = star.activeSelf;
 			star.SetActive(true);
@@ -47,7 +47,7 @@ public class GameController : Assets.Scripts.UI.Controllers.IScreenController
 			m_Star = star;
 			m_SpeedWhenAnimating = m_Star.animation["UI_Star_Countdown"].length / (m_EndTime - m_StartTime);
 			m_Star.animation["UI_Star_Countdown"].speed = 0;
-			m_Star.animation.Play("UI_Star_Countdown", global::UnityEngine.AnimationPlayMode.Stop);
+			m_Star.animation.Play("UI_Star_Countdown", AnimationPlayMode.Stop);
 			m_Complete = true;
 			m_PauseTime = 0;
 			star.SetActive(wasActive);
@@ -136,7 +136,7 @@ public class GameController : Assets.Scripts.UI.Controllers.IScreenController
 
 	public void EnteringScreen(MasterController baseController)
 	{
-		global::UnityEngine.Input.multiTouchEnabled = false;
+		Input.multiTouchEnabled = false;
 		if (m_LevelLoadedAndNotEntered)
 		{
 			m_LevelLoadedAndNotEntered = false;
@@ -197,14 +197,14 @@ public class GameController : Assets.Scripts.UI.Controllers.IScreenController
 
 	public void OnLoad(MasterController baseController)
 	{
-		m_FenceDrawer = new Assets.Scripts.FenceDrawer();
+		m_FenceDrawer = new FenceDrawer();
 		var guiPackage = baseController.LoadGuiPackage("InGame");
 
 		baseController.ProcessGuiPackage(baseController.GameComponents, guiPackage);
 
-		m_StarGameObjects[0] = global::UnityEngine.GameObject.Find("Star1");
-		m_StarGameObjects[1] = global::UnityEngine.GameObject.Find("Star2");
-		m_StarGameObjects[2] = global::UnityEngine.GameObject.Find("Star3");
+		m_StarGameObjects[0] = GameObject.Find("Star1");
+		m_StarGameObjects[1] = GameObject.Find("Star2");
+		m_StarGameObjects[2] = GameObject.Find("Star3");
 		baseController.AddOnUiLoadedCallback(() =>
 		{
 			MasterController.MoveOffScreen(baseController.GameComponents);
@@ -236,7 +236,7 @@ public class GameController : Assets.Scripts.UI.Controllers.IScreenController
 
 	public void Update(MasterController baseController)
 	{
-		if (global::UnityEngine.Input.GetKeyDown(KeyCode.Escape) && !m_Escaped)
+		if (Input.GetKeyDown(KeyCode.Escape) && !m_Escaped)
 		{
 			baseController.LoadPage(MasterController.PageEnum.Pause);
 			m_Escaped = true;
@@ -333,7 +333,7 @@ public class GameController : Assets.Scripts.UI.Controllers.IScreenController
 			}
 			else
 			{
-				m_DisabledScenery = global::UnityEngine.GameObject.Find("Scenery");
+				m_DisabledScenery = GameObject.Find("Scenery");
 				m_DisabledScenery.SetActive(false);
 			}
 		}

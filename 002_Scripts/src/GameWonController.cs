@@ -6,15 +6,15 @@ using UnityEngine;
 public class GameWonController : Assets.Scripts.UI.Controllers.IScreenController
 {
 	public const int PARTS_TO_A_SECOND = 1000;
-	public const int DIVIDER_FOR_MIILISECOND_DISPLAY = 10;
+	public const int DIVIDER_FOR_MILLISECOND_DISPLAY = 10;
 
 	private const float SECONDS_TO_COUNT_SCORE = 1;
 
 #region private data members
 
-	private global::UnityEngine.GUIText m_GameWonTime;
-	private global::UnityEngine.GUIText m_GameWonTimeMilliseconds;
-	private float m_CurrentAnimatingSecondsFloat;
+	private GUIText m_GameWonTime;
+	private GUIText m_GameWonTimeMilliseconds;
+	private float m_CurrentAnimatingMilliSecondsFloat;
 	private int m_CurrentAnimatingMilliSeconds;
 	private int m_TimeTaken;
 	private int m_StarsWon;
@@ -23,14 +23,14 @@ public class GameWonController : Assets.Scripts.UI.Controllers.IScreenController
 	private float m_StarsPerSecond;
 	private float m_MilliSecondsPerSecond;
 	private float m_CurrentAnimatingStars;
-	private readonly List<global::UnityEngine.GameObject> m_Stars = new List<global::UnityEngine.GameObject>();
-	private readonly List<global::UnityEngine.GameObject> m_StarParticles = new List<global::UnityEngine.GameObject>();
-	private global::UnityEngine.GameObject m_Rosette;
+	private readonly List<GameObject> m_Stars = new List<GameObject>();
+	private readonly List<GameObject> m_StarParticles = new List<GameObject>();
+	private GameObject m_Rosette;
 	private bool m_DoneHighScore;
 	private bool m_NewBestTime;
-	private global::UnityEngine.GUIText m_BestTimeMilliseconds;
-	private global::UnityEngine.GUIText m_BestTime;
-	global::UnityEngine.Vector3 m_RosetteParentPosition;
+	private GUIText m_BestTimeMilliseconds;
+	private GUIText m_BestTime;
+	Vector3 m_RosetteParentPosition;
 	private SoundManager.MyAudioSource m_TickingAudioSource;
 
 #endregion
@@ -47,7 +47,7 @@ public class GameWonController : Assets.Scripts.UI.Controllers.IScreenController
 		}
 		m_StarsWon = baseController.LevelEngine.FinalNumberStars;
 		m_CurrentAnimatingMilliSeconds = 0;
-		m_CurrentAnimatingSecondsFloat = 0;
+		m_CurrentAnimatingMilliSecondsFloat = 0;
 
 		m_GameWonTime.text = m_CurrentAnimatingMilliSeconds.MinutesAndSecondsString();
 		m_AnimatingResultsScreen = true;
@@ -63,10 +63,9 @@ public class GameWonController : Assets.Scripts.UI.Controllers.IScreenController
 		{
 			bestTime = WorldData.GetBestTime(world, levelNumber, m_TimeTaken);
 		}
-		var worldNumber = baseController.GetWorldNumber();
 
 		m_BestTime.text = (bestTime / PARTS_TO_A_SECOND).MinutesAndSecondsString();
-		m_BestTimeMilliseconds.text = "." + ((bestTime % PARTS_TO_A_SECOND) / DIVIDER_FOR_MIILISECOND_DISPLAY).ToString("00");
+		m_BestTimeMilliseconds.text = "." + ((bestTime % PARTS_TO_A_SECOND) / DIVIDER_FOR_MILLISECOND_DISPLAY).ToString("00");
 
 		m_BestTime.enabled = false;
 		m_BestTimeMilliseconds.enabled = false;
@@ -75,17 +74,17 @@ public class GameWonController : Assets.Scripts.UI.Controllers.IScreenController
 		{
 			GameCenterManager.ReportNewBestTime(WorldData.GetLevelName(world, levelNumber), m_TimeTaken);
 		}
-		if (worldNumber == 0 && levelNumber == 0)
+		if (world == 0 && levelNumber == 0)
 		{
 			GameCenterManager.ReportComplete(GameCenterManager.AchievementsEnum.CompleteTutorial);
 		}
-		if (WorldData.IsWorldComplete(worldNumber))
+		if (WorldData.IsWorldComplete(world))
 		{
 			GameCenterManager.ReportComplete(
 				(GameCenterManager.AchievementsEnum)
 				Enum.Parse(typeof(GameCenterManager.AchievementsEnum), "CompleteWorld" + (world + 1)));
 			int numberStars;
-			WorldData.GetWorldStars(worldNumber, out numberStars);
+			WorldData.GetWorldStars(world, out numberStars);
 			if (numberStars >= 2)
 			{
 				GameCenterManager.ReportComplete(
@@ -100,7 +99,7 @@ public class GameWonController : Assets.Scripts.UI.Controllers.IScreenController
 			}
 			if (m_NewBestTime)
 			{
-				GameCenterManager.ReportNewBestTime(worldNumber);
+				GameCenterManager.ReportNewBestTime(world);
 			}
 		}
 		
@@ -202,9 +201,9 @@ public class GameWonController : Assets.Scripts.UI.Controllers.IScreenController
 	{
 		if (m_AnimatingResultsScreen)
 		{
-			m_CurrentAnimatingSecondsFloat += m_MilliSecondsPerSecond*global::UnityEngine.Time.smoothDeltaTime;
-			m_CurrentAnimatingMilliSeconds = (int) m_CurrentAnimatingSecondsFloat;
-			m_CurrentAnimatingStars += (m_StarsPerSecond*global::UnityEngine.Time.smoothDeltaTime);
+			m_CurrentAnimatingMilliSecondsFloat += m_MilliSecondsPerSecond*Time.smoothDeltaTime;
+			m_CurrentAnimatingMilliSeconds = (int) m_CurrentAnimatingMilliSecondsFloat;
+			m_CurrentAnimatingStars += (m_StarsPerSecond*Time.smoothDeltaTime);
 			int currentStarNumber = (int) m_CurrentAnimatingStars;
 			if (currentStarNumber > m_StarsWon)
 			{
@@ -222,7 +221,7 @@ public class GameWonController : Assets.Scripts.UI.Controllers.IScreenController
 			}
 			var displayString = (m_CurrentAnimatingMilliSeconds/PARTS_TO_A_SECOND).MinutesAndSecondsString();
 			m_GameWonTimeMilliseconds.text = "." + ((m_CurrentAnimatingMilliSeconds %
-			                                         PARTS_TO_A_SECOND)/DIVIDER_FOR_MIILISECOND_DISPLAY)
+			                                         PARTS_TO_A_SECOND)/DIVIDER_FOR_MILLISECOND_DISPLAY)
 			                                     .ToString("00");
 			m_GameWonTime.text = displayString;
 			if (currentStarNumber > m_CurrentStarCount)

@@ -11,7 +11,7 @@ public class LevelEditor : MonoBehaviour
 {
     public void Start()
     {
-        var levelData = Assets.Scripts.Engine.LevelDataCreator.CreateFromUnityScene();
+        var levelData = LevelDataCreator.CreateFromUnityScene();
         byte[] data = levelData.Serialise();
         string path = "Q:\\FencedIn\\Assets\\Resources\\LevelData\\" + Application.loadedLevelName + ".bytes";
         using (var stream = new FileStream(path, FileMode.Create))

@@ -22,7 +22,7 @@ public class LevelLoadFade : MonoBehaviour
         go.transform.position = new Vector3(0.5f, 0.5f, 1000);
         go.guiTexture.texture = texture;
         DontDestroyOnLoad(texture);
-        go.GetComponent<LevelLoadFade>().DoFade(fadeLengthIn, fadeLengthOut, destroyTexture, doSomething, onFinished);
+        comp.DoFade(fadeLengthIn, fadeLengthOut, destroyTexture, doSomething, onFinished);
     }
 
     private void DoFade(float fadeLengthIn, float fadeLengthOut, bool destroyTexture, Action doSomething, Action onFinished)

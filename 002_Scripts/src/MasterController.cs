@@ -248,7 +248,7 @@ public class MasterController : MonoBehaviour
         Input.multiTouchEnabled = false;
         BuildScreenProperties();
         m_Locale = GetLocale();
-        m_FenceObjectCreator = new Assets.Scripts.Level.Unity.FenceModelCreator();
+        m_FenceModelCreator = new Assets.Scripts.Level.Unity.FenceModelCreator();
 
         // Level -1 marks the menu: OnUiLoaded and LoadLevel treat an engine with LevelNumber -1 as
         // the menu rather than a playable level.
@@ -264,9 +264,9 @@ public class MasterController : MonoBehaviour
         m_CollisionEffectManager = new Assets.Scripts.Level.Unity.CollisionEffectManager(collisions);
 
         m_LevelEngine = new LevelEngine(
-            levelNumber,
             worldNumber,
-            m_FenceObjectCreator,
+            levelNumber,
+            m_FenceModelCreator,
             this);
 
         SoundManager.SetupAudioSources();
@@ -467,8 +467,7 @@ public class MasterController : MonoBehaviour
     /// </summary>
     private int GetCurrentWorld()
     {
-        WorldSelectController worldSelectController = m_WorldSelectController;
-        return worldSelectController.CurrentWorld;
+        return m_WorldSelectController.CurrentWorld;
     }
 
     private List<GUITexture> GetTextureList(PageEnum page)
@@ -540,8 +539,7 @@ public class MasterController : MonoBehaviour
     protected void AnimateOff(GUITexture texture)
     {
         ScreenElement screenElement = texture.GetComponent<ScreenElement>();
-        Animator.OnComplete action = null;
-        screenElement.AnimateOff(m_Animator, texture, action);
+        screenElement.AnimateOff(m_Animator, texture, null);
     }
 
     protected void AnimateOff(GUIText text)
@@ -1016,8 +1014,7 @@ public class MasterController : MonoBehaviour
     /// </summary>
     public Texture GetLocalisedTexture(Texture original)
     {
-        string name = original.name;
-        return (Texture)Resources.Load(m_Locale + "_" + name);
+        return (Texture)Resources.Load(m_Locale + "_" + original.name);
     }
 
 
@@ -1344,9 +1341,7 @@ public class MasterController : MonoBehaviour
 
         m_LowPassValue = smoothedValue;
 
-        Vector3 changes = sample - smoothedValue;
-
-        return changes.sqrMagnitude > ACCELERATION_SQUARED_DELTA_FOR_SHAKE;
+        return (sample - smoothedValue).sqrMagnitude > ACCELERATION_SQUARED_DELTA_FOR_SHAKE;
     }
 
     // Playing levels
@@ -1394,7 +1389,7 @@ public class MasterController : MonoBehaviour
         m_LevelEngine = new LevelEngine(
             worldNumber,
             levelNumber,
-            m_FenceObjectCreator,
+            m_FenceModelCreator,
             this
             );
 
@@ -1461,9 +1456,9 @@ public class MasterController : MonoBehaviour
         // The current page animates off with no follow-up. The engine swap happens in the fade's
         // first callback, and the requested page loads in the second.
         AnimateOff((Action)null);
-        string levelName = WorldData.GetLoadingGraphicName();
+        string loadingGraphicName = WorldData.GetLoadingGraphicName();
 
-        Texture2D texture = LoadTexture(levelName);
+        Texture2D texture = LoadTexture(loadingGraphicName);
 
         LevelLoadFade.FadeAndLoadLevel(texture, 0.3f, 0.3f, () =>
         {
@@ -1481,9 +1476,9 @@ public class MasterController : MonoBehaviour
     /// </summary>
     public void UnloadLevel(Action action)
     {
-        string levelName = WorldData.GetLoadingGraphicName();
+        string loadingGraphicName = WorldData.GetLoadingGraphicName();
         
-        Texture2D texture = LoadTexture(levelName);
+        Texture2D texture = LoadTexture(loadingGraphicName);
 
         LevelLoadFade.FadeAndLoadLevel(texture, 0.3f, 0.3f, () =>
         {
@@ -1714,7 +1709,7 @@ public class MasterController : MonoBehaviour
     /// runs.
     /// </summary>
     private string m_Locale = "Bra";
-    private MasterController.PageEnum m_CurrentPage;
+    private PageEnum m_CurrentPage;
     private bool m_AnimatingOn;
     private bool m_GameMode;
     private Camera m_Camera;
@@ -1732,7 +1727,7 @@ public class MasterController : MonoBehaviour
     private double m_TimeOfLastShake;
 
     private LevelEngine m_LevelEngine;
-    private Assets.Scripts.Level.Unity.FenceModelCreator m_FenceObjectCreator;
+    private Assets.Scripts.Level.Unity.FenceModelCreator m_FenceModelCreator;
 
     private bool m_IsPlayingTutorial;
     /// <summary>

@@ -17,9 +17,9 @@ public class MovingObjectProperties : MonoBehaviour
     public Transform GetFootprint()
     {
         GameObject footprintHolder = UnityExtensions.GetOrCreateNode("Footprints");
-        var tmp = (Transform)Instantiate(Footprint, new Vector3(0, 0, -999), new Quaternion());
-        tmp.parent = footprintHolder.transform;
-        return tmp;
+        var footprint = (Transform)Instantiate(Footprint, new Vector3(0, 0, -999), new Quaternion());
+        footprint.parent = footprintHolder.transform;
+        return footprint;
     }
 
     public void Start()

@@ -20,21 +20,20 @@ public class OptionController : IScreenController
         var optionsDictionary = new System.Collections.Generic.Dictionary<string, bool>();
         optionsDictionary.Add("OptionsUnlockAllButton", true);
 
-        GameObject UnlockAllButton = GameObject.Find("OptionsUnlockAllButton");
-        Object.Destroy(UnlockAllButton);
+        GameObject unlockAllButton = GameObject.Find("OptionsUnlockAllButton");
+        Object.Destroy(unlockAllButton);
 
         optionsDictionary.Add("OptionsLockAllButton", true);
         GameObject lockAll = GameObject.Find("OptionsLockAllButton");
         Object.Destroy(lockAll);
 
-        GameObject LanguageCurrentTexture = GameObject.Find("LanguageCurrent"); 
+        GameObject languageCurrent = GameObject.Find("LanguageCurrent"); 
         //Updates the current language icon
         foreach (var selectLocale in optionsScreen.GetComponentsInChildren<SelectLocale>())
         {
             if (selectLocale.Locale == baseController.Locale)
             {
-                var screenElement = selectLocale.gameObject.GetComponent<ScreenElement>();
-                LanguageCurrentTexture.guiTexture.pixelInset = selectLocale.gameObject.guiTexture.pixelInset;                    
+                languageCurrent.guiTexture.pixelInset = selectLocale.gameObject.guiTexture.pixelInset;                    
                 break;
             }
         }

@@ -106,24 +106,24 @@ public class ScreenElement : MonoBehaviour
   frustumPlanes[1].Raycast(lineRight, out enter);
   float goRight = lineRight.GetPoint(enter).x;
 
-  Ray lineTop = new Ray(new Vector3(0f, THREE_D_UI_Y, 0f), new Vector3(0f, 0f, -1f));
-  frustumPlanes[2].Raycast(lineTop, out enter);
-  float goTop = lineTop.GetPoint(enter).z;
-
-  Ray lineBottom = new Ray(new Vector3(0f, THREE_D_UI_Y, 0f), new Vector3(0f, 0f, 1f));
-  frustumPlanes[3].Raycast(lineBottom, out enter);
+  Ray lineBottom = new Ray(new Vector3(0f, THREE_D_UI_Y, 0f), new Vector3(0f, 0f, -1f));
+  frustumPlanes[2].Raycast(lineBottom, out enter);
   float goBottom = lineBottom.GetPoint(enter).z;
 
+  Ray lineTop = new Ray(new Vector3(0f, THREE_D_UI_Y, 0f), new Vector3(0f, 0f, 1f));
+  frustumPlanes[3].Raycast(lineTop, out enter);
+  float goTop = lineTop.GetPoint(enter).z;
+
   Vector2[] array = new Vector2[9];
-  array[(int)AnchorEnum.TopLeft] = new Vector2(goLeft, goBottom);
-  array[(int)AnchorEnum.TopMiddle] = new Vector2(0, goBottom);
-  array[(int)AnchorEnum.TopRight] = new Vector2(goRight, goBottom);
+  array[(int)AnchorEnum.TopLeft] = new Vector2(goLeft, goTop);
+  array[(int)AnchorEnum.TopMiddle] = new Vector2(0, goTop);
+  array[(int)AnchorEnum.TopRight] = new Vector2(goRight, goTop);
   array[(int)AnchorEnum.MiddleLeft] = new Vector2(goLeft, 0);
   array[(int)AnchorEnum.MiddleMiddle] = new Vector2(0, 0);
   array[(int)AnchorEnum.MiddleRight] = new Vector2(goRight, 0);
-  array[(int)AnchorEnum.BottomLeft] = new Vector2(goLeft, goTop);
-  array[(int)AnchorEnum.BottomMiddle] = new Vector2(0, goTop);
-  array[(int)AnchorEnum.BottomRight] = new Vector2(goRight, goTop);
+  array[(int)AnchorEnum.BottomLeft] = new Vector2(goLeft, goBottom);
+  array[(int)AnchorEnum.BottomMiddle] = new Vector2(0, goBottom);
+  array[(int)AnchorEnum.BottomRight] = new Vector2(goRight, goBottom);
   return array;
  }
 
@@ -248,8 +248,7 @@ public class ScreenElement : MonoBehaviour
  private float Speed(float timeToTakeInSeconds, float startx, float starty, float endx, float endy)
  {
   Vector2 delta = new Vector2(endx - startx, endy - starty);
-  float speed = delta.magnitude / timeToTakeInSeconds;
-  return speed;
+  return delta.magnitude / timeToTakeInSeconds;
  }
 
  private void AnimateOnRefreshValues()
