@@ -257,8 +257,8 @@ public class LevelEngine : IGameEventListener
         Vec2 newLineStart = m_CuttingLineStart - ( diff * LINE_EXTENSION_ON_FAILED_CUT );
         Vec2 newLineEnd = m_CuttingLineEnd + ( diff * LINE_EXTENSION_ON_FAILED_CUT );
 
-        CollisionLine lineEach = CollisionLine.Create( newLineStart, newLineEnd );
-        if ( !m_Level.AreAnyMovingTouchingLine( lineEach ) )
+        CollisionLine extendedLine = CollisionLine.Create( newLineStart, newLineEnd );
+        if ( !m_Level.AreAnyMovingTouchingLine( extendedLine ) )
         {
           wasCut = m_Level.DoCut(newLineStart, newLineEnd, newFenceGoalSectionPoints);
         }

@@ -19,14 +19,14 @@ namespace Assets.Scripts.Level.Game
 
 		public static AnimalContainer CreateContainer(AnimalContainerData containerData)
 		{
-			var contain = UnityExtensions.GetOrCreateNode("Containers");
+			var containersNode = UnityExtensions.GetOrCreateNode("Containers");
 
 			var container = containerData.PrefabData.CreateInstance("Containers", true);
 
 			Object.Destroy(container.GetChildObjectByName("Points"));
 			Object.Destroy(container.GetChildObjectByName("Touch"));
 
-			container.transform.parent = contain.transform;
+			container.transform.parent = containersNode.transform;
 
 			var pos = containerData.Position.ToWorld();
 			var rot = UnityExtensions.GameOrientation(pos, containerData.Rotation);

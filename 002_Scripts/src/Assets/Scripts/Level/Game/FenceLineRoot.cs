@@ -26,8 +26,7 @@ namespace Assets.Scripts.Level.Game
 		{
 			get
 			{
-				var meshFilter = ShadowHolder.GetComponent<MeshFilter>();
-				return meshFilter;
+				return ShadowHolder.GetComponent<MeshFilter>();
 			}
 		}
 
@@ -40,8 +39,7 @@ namespace Assets.Scripts.Level.Game
 		{
 			get
 			{
-				var meshFilter = PostHolder.GetComponent<MeshFilter>();
-				return meshFilter;
+				return PostHolder.GetComponent<MeshFilter>();
 			}
 		}
 
@@ -54,8 +52,7 @@ namespace Assets.Scripts.Level.Game
 		{
 			get
 			{
-				var meshFilter = PostsInsideGoalHolder.GetComponent<MeshFilter>();
-				return meshFilter;
+				return PostsInsideGoalHolder.GetComponent<MeshFilter>();
 			}
 		}
 

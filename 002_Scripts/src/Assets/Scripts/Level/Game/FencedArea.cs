@@ -137,7 +137,7 @@ namespace Assets.Scripts.Level.Game
                 if (!m_FenceLines[fromIndex].Uncuttable && 
                     MyCollision.LinesIntersect(lineStart, lineEnd, m_Points[fromIndex], m_Points[toIndex], out newPoint))
                 {
-                    if (newPoint.EqualWithTolerance(m_Points[toIndex], 0.00001f))
+                    if (newPoint.EqualWithTolerance(m_Points[toIndex], MyCollision.EPSILON))
                     {
                         var nextFromIndex = (fromIndex + 1) % m_Points.Count;
                         var nextToIndex = (nextFromIndex + 1) % m_Points.Count;
@@ -178,16 +178,16 @@ namespace Assets.Scripts.Level.Game
                 newPosts.Add(newPoint1); newPosts.Add(newPoint2);
                 
                 hasBeenCut = true;
-                var insideListDec = new List<Vec2>();
+                var insidePoints = new List<Vec2>();
                 var insideFenceLineUncuttable = new Dictionary<int, bool>();
                 for (var i = intersectFromIndex; i < intersectToIndex; i++)
                 {
-                    insideListDec.Add(m_Points[i]);
+                    insidePoints.Add(m_Points[i]);
                     if (m_FenceLines[i].Uncuttable)
-                        insideFenceLineUncuttable.Add(insideListDec.Count - 1, true);
+                        insideFenceLineUncuttable.Add(insidePoints.Count - 1, true);
                 }
-                insideListDec.Add(newPoint2);
-                insideListDec.Add(newPoint1);
+                insidePoints.Add(newPoint2);
+                insidePoints.Add(newPoint1);
                 var intersectLength = intersectToIndex - intersectFromIndex;
                 for (var i = intersectFromIndex - 1; i < intersectFromIndex + intersectLength; i++)
                 {
@@ -249,7 +249,7 @@ namespace Assets.Scripts.Level.Game
                     });    
                 }
 
-                var insideFence = new FencedArea(insideListDec, insideFenceLineUncuttable, fencedLevel);
+                var insideFence = new FencedArea(insidePoints, insideFenceLineUncuttable, fencedLevel);
                 var movingsToRemove = new List<MovingObject>();
                 foreach (var moving in m_MovingObjects)
                 {
@@ -507,9 +507,9 @@ namespace Assets.Scripts.Level.Game
                         if (goalArea.IsComplete)
                             continue;
 
-                        var aInside = goalArea.ContainsPoint(fenceline.Start);
-                        var bInside = goalArea.ContainsPoint(fenceline.End);
-                        if (aInside && bInside && !goalArea.IsComplete)
+                        var startInside = goalArea.ContainsPoint(fenceline.Start);
+                        var endInside = goalArea.ContainsPoint(fenceline.End);
+                        if (startInside && endInside && !goalArea.IsComplete)
                         {
                             fenceline.SetInGoal(modelCreator);
                             insideInGoal = true;
@@ -522,8 +522,8 @@ namespace Assets.Scripts.Level.Game
                             if (LineLineSolvers.IsColliding(fenceline.Start, fenceline.End, goalLine.Start,
                                 goalLine.End, out collisionPoint))
                             {
-                                if (collisionPoint.EqualWithTolerance(fenceline.Start, 0.00001f) ||
-                                    collisionPoint.EqualWithTolerance(fenceline.End, 0.00001f))
+                                if (collisionPoint.EqualWithTolerance(fenceline.Start, MyCollision.EPSILON) ||
+                                    collisionPoint.EqualWithTolerance(fenceline.End, MyCollision.EPSILON))
                                 {
                                     continue;
                                 }
@@ -534,7 +534,7 @@ namespace Assets.Scripts.Level.Game
                                 var newInGoalFenceline = new FenceLine(collisionPoint, originalEnd, fencedLevel, 
                                     fenceline.Uncuttable, fenceline.Uncuttable);
                                 m_FenceLines.Insert(pointIndex + 1, newInGoalFenceline);
-                                if (aInside && !goalArea.IsComplete)
+                                if (startInside && !goalArea.IsComplete)
                                 {
                                     fenceline.SetInGoal(modelCreator);
                                     insideInGoal = true;

@@ -142,11 +142,11 @@ namespace Assets.Scripts.Level.Game
         {
             var didCut = false;
             var newAreasIfSplit = new List<List<FencedArea>>();
-            Vec2 exagerratedEnd = start + (start - end) * 10f;
+            Vec2 infiniteStart = start + (start - end) * 10f;
             foreach (FencedArea area in this.m_Areas)
             {
                 List<FencedArea> splitResult = area.Cut(
-                    start, end, exagerratedEnd, ref didCut, this.m_FenceModelCreator, this, newPosts);
+                    start, end, infiniteStart, ref didCut, this.m_FenceModelCreator, this, newPosts);
                 if (splitResult != null)
                 {
                     newAreasIfSplit.Add(splitResult);
@@ -228,7 +228,7 @@ namespace Assets.Scripts.Level.Game
         {
             aGoalWasCompleted = false;
             var anyGoalAreaNotComplete = false;
-            var goalWasFinished = 0;
+            var goalsFinishedCount = 0;
             foreach (GoalArea goalArea in this.m_GoalAreas)
             {
                 if (this.m_LevelState == LevelStateEnum.Lost)
@@ -246,15 +246,15 @@ namespace Assets.Scripts.Level.Game
                 var wholeAreasInGoal = new List<FencedArea>();
                 foreach (FencedArea fencedArea in this.m_Areas)
                 {
-                    int count = goalArea.NumPointsInside(fencedArea.Points);
-                    int numInside = goalArea.NumPointsWellInside(fencedArea.Points);
-                    if (fencedArea.Points.Count == count)
+                    int numInside = goalArea.NumPointsInside(fencedArea.Points);
+                    int numWellInside = goalArea.NumPointsWellInside(fencedArea.Points);
+                    if (fencedArea.Points.Count == numInside)
                     {
                         wholeAreasInGoal.Add(fencedArea);
                         fencedArea.GetMovingObjectCount(movingObjectCounter, false);
                         fencedArea.GetMovingObjectPotentialCount(potentialMovingCounter);
                     }
-                    else if (numInside > 0 || fencedArea.Overlaps(goalArea.ActualPoints))
+                    else if (numWellInside > 0 || fencedArea.Overlaps(goalArea.ActualPoints))
                     {
                         if (!fencedArea.IsAlmostComplete && goalArea.NumPointsAlmostInside(fencedArea.Points) == fencedArea.Points.Count)
                         {
@@ -303,7 +303,7 @@ namespace Assets.Scripts.Level.Game
                     goalArea.SetToComplete();
 
                     aGoalWasCompleted = true;
-                    goalWasFinished++;
+                    goalsFinishedCount++;
 
                     // if another area
                     // has points inside and is complete - slide away its lines aswell (in the actual slide
@@ -320,12 +320,12 @@ namespace Assets.Scripts.Level.Game
             }
 
             // completing two or three at once is an achievement
-            if (goalWasFinished == 2)
+            if (goalsFinishedCount == 2)
             {
                 GameCenterManager.ReportComplete(GameCenterManager.AchievementsEnum.CompleteTwoGoalAreasAtTheSameTime, true);
             }
 
-            if (goalWasFinished == 3)
+            if (goalsFinishedCount == 3)
             {
                 GameCenterManager.ReportComplete(GameCenterManager.AchievementsEnum.CompleteThreeGoalAreasAtTheSameTime, true);
             }
@@ -769,12 +769,12 @@ namespace Assets.Scripts.Level.Game
             }
         }
 
-        /// <param name="value">Mouse location</param>
-        public void CheckContainersMouseDown(Vec2 value)
+        /// <param name="mouseLocation">Mouse location</param>
+        public void CheckContainersMouseDown(Vec2 mouseLocation)
         {
             foreach (AnimalContainer animalContainer in this.m_Containers)
             {
-                if (animalContainer.IsTouched(value))
+                if (animalContainer.IsTouched(mouseLocation))
                 {
                     animalContainer.Touched();
                 }

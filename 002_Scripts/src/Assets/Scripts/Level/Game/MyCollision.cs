@@ -91,18 +91,18 @@ namespace Assets.Scripts.Level.Game
 
         public static bool LinesIntersect(Vec2 line1Start, Vec2 line1End, Vec2 line2Start, Vec2 line2End, out Vec2 intersection)
         {
-            float ua_t = (line2End.Y - line2Start.Y) * (line1End.X - line1Start.X) - (line2End.X - line2Start.X) * (line1End.Y - line1Start.Y);
-            float ub_t = (line2End.X - line2Start.X) * (line1Start.Y - line2Start.Y) - (line2End.Y - line2Start.Y) * (line1Start.X - line2Start.X);
-            float u_b = (line1End.X - line1Start.X) * (line1Start.Y - line2Start.Y) - (line1End.Y - line1Start.Y) * (line1Start.X - line2Start.X);
+            float denominator = (line2End.Y - line2Start.Y) * (line1End.X - line1Start.X) - (line2End.X - line2Start.X) * (line1End.Y - line1Start.Y);
+            float uaNumerator = (line2End.X - line2Start.X) * (line1Start.Y - line2Start.Y) - (line2End.Y - line2Start.Y) * (line1Start.X - line2Start.X);
+            float ubNumerator = (line1End.X - line1Start.X) * (line1Start.Y - line2Start.Y) - (line1End.Y - line1Start.Y) * (line1Start.X - line2Start.X);
 
-            if (Math.Abs(ua_t) < EPSILON)
+            if (Math.Abs(denominator) < EPSILON)
             {
                 intersection.X = 0;
                 intersection.Y = 0;
                 return false;
             }
-            float ua = ub_t / ua_t;
-            float ub = u_b / ua_t;
+            float ua = uaNumerator / denominator;
+            float ub = ubNumerator / denominator;
 
             if (ua < -EPSILON || ua > 1 + EPSILON || ub < -EPSILON || ub > 1 + EPSILON)
             {
@@ -169,7 +169,7 @@ namespace Assets.Scripts.Level.Game
             return false;
         }
 
-        public static bool ComplexPolygonContainsPoint(Vec2 point, List<Vec2> lines)
+        public static bool ComplexPolygonContainsPoint(Vec2 point, List<Vec2> polygon)
         {
             Vec2 ray1 = new Vec2(-1000, point.Y);
             Vec2 ray2 = new Vec2(1000, point.Y);
@@ -179,10 +179,10 @@ namespace Assets.Scripts.Level.Game
             List<IntegerPair> pairs = new List<IntegerPair>();
 
             int start = 0;
-            while (EqualWithTolerance(lines[start].Y, point.Y, 0.001f))
+            while (EqualWithTolerance(polygon[start].Y, point.Y, 0.001f))
             {
                 start++;
-                if (start >= lines.Count - 1) // than the point is outside the polygon, it's on one of the lines.
+                if (start >= polygon.Count - 1) // than the point is outside the polygon, it's on one of the polygon.
                     return false;
             }
 
@@ -192,9 +192,9 @@ namespace Assets.Scripts.Level.Game
             int start_of_bracket_index = 0;
 
             int prev = start;
-            while (i < lines.Count)
+            while (i < polygon.Count)
             {
-                bool equal = EqualWithTolerance(lines[index].Y, point.Y, 0.001f);
+                bool equal = EqualWithTolerance(polygon[index].Y, point.Y, 0.001f);
                 if (equal)
                 {
                     if (!inBracket)
@@ -208,60 +208,60 @@ namespace Assets.Scripts.Level.Game
                     if (inBracket)
                     {
                         inBracket = false;
-                        pairs.Add(new IntegerPair(start_of_bracket_index < start ? start_of_bracket_index + lines.Count : start_of_bracket_index,
-                                                    prev < start ? prev + lines.Count : prev));
+                        pairs.Add(new IntegerPair(start_of_bracket_index < start ? start_of_bracket_index + polygon.Count : start_of_bracket_index,
+                                                    prev < start ? prev + polygon.Count : prev));
                     }
                 }
                 ++i;
                 prev = index;
-                index = (index + 1) % lines.Count;
+                index = (index + 1) % polygon.Count;
             }
             if (inBracket)
             {
-                int next_after_last = (start - 1 + lines.Count) % lines.Count;
-                pairs.Add(new IntegerPair(start_of_bracket_index < start ? start_of_bracket_index + lines.Count : start_of_bracket_index,
-                                            next_after_last < start ? next_after_last + lines.Count : next_after_last));
+                int next_after_last = (start - 1 + polygon.Count) % polygon.Count;
+                pairs.Add(new IntegerPair(start_of_bracket_index < start ? start_of_bracket_index + polygon.Count : start_of_bracket_index,
+                                            next_after_last < start ? next_after_last + polygon.Count : next_after_last));
             }
 
             Vec2 intersection;
             int pair_index = 0;
             int counter = 0;
             index = start;
-            while (counter < lines.Count)
+            while (counter < polygon.Count)
             {
                 int line_start = index;
-                int line_end = (index + 1) % lines.Count;
+                int line_end = (index + 1) % polygon.Count;
                 bool looking_at_bracket = false;
                 if (pair_index < pairs.Count)
                 {
-                    int actual_line_end = line_end < start ? line_end + lines.Count : line_end;
+                    int actual_line_end = line_end < start ? line_end + polygon.Count : line_end;
                     if (actual_line_end >= pairs[pair_index].First && actual_line_end <= pairs[pair_index].Last)
                         looking_at_bracket = true;
                 }
                 if (looking_at_bracket)
                 {
-                    int before_bracket = (pairs[pair_index].First - 1 + lines.Count) % lines.Count;
-                    int after_bracket = (pairs[pair_index].Last + 1 + lines.Count) % lines.Count;
+                    int before_bracket = (pairs[pair_index].First - 1 + polygon.Count) % polygon.Count;
+                    int after_bracket = (pairs[pair_index].Last + 1 + polygon.Count) % polygon.Count;
                     int bit_to_add = 1;
-                    if (((lines[before_bracket].Y < point.Y) && (lines[after_bracket].Y < point.Y))
-                        || ((lines[before_bracket].Y > point.Y) && (lines[after_bracket].Y > point.Y)))
+                    if (((polygon[before_bracket].Y < point.Y) && (polygon[after_bracket].Y < point.Y))
+                        || ((polygon[before_bracket].Y > point.Y) && (polygon[after_bracket].Y > point.Y)))
                     {
                         bit_to_add = 2;
                     }
 
-                    bool isLeft = ((lines[pairs[pair_index].First % lines.Count].X < point.X));
+                    bool isLeft = ((polygon[pairs[pair_index].First % polygon.Count].X < point.X));
                     if (isLeft)
                         countLeft += bit_to_add;
                     else
                         countRight += bit_to_add;
 
                     counter += (pairs[pair_index].Last - pairs[pair_index].First + 1);
-                    index = pairs[pair_index].Last % lines.Count;
+                    index = pairs[pair_index].Last % polygon.Count;
                     pair_index++;
                 }
                 else
                 {
-                    bool hasIntersection = LinesIntersect(ray1, ray2, lines[line_start], lines[line_end], out intersection);
+                    bool hasIntersection = LinesIntersect(ray1, ray2, polygon[line_start], polygon[line_end], out intersection);
                     if (hasIntersection)
                     {
                         if (EqualWithTolerance(intersection.X, point.X, 0.001f))
@@ -273,7 +273,7 @@ namespace Assets.Scripts.Level.Game
                     }
                 }
 
-                index = (index + 1) % lines.Count;
+                index = (index + 1) % polygon.Count;
                 ++counter;
             }
 
@@ -284,9 +284,9 @@ namespace Assets.Scripts.Level.Game
 
         public static bool LinesParallel(Vec2 line1Start, Vec2 line1End, Vec2 line2Start, Vec2 line2End)
         {
-            float ua_t = (line2End.Y - line2Start.Y) * (line1End.X - line1Start.X) - (line2End.X - line2Start.X) * (line1End.Y - line1Start.Y);
+            float denominator = (line2End.Y - line2Start.Y) * (line1End.X - line1Start.X) - (line2End.X - line2Start.X) * (line1End.Y - line1Start.Y);
 
-            if (Mathf.Abs(ua_t) < EPSILON)
+            if (Mathf.Abs(denominator) < EPSILON)
                 return true;
 
             return false;

@@ -6,10 +6,10 @@ namespace Assets.Scripts.Level.Game
     {
         public static void ClearScene()
         {
-            GameObject rosesHolder = GameObject.Find("Scenery");
-            if (rosesHolder != null)
+            GameObject sceneryHolder = GameObject.Find("Scenery");
+            if (sceneryHolder != null)
             {
-                Object.DestroyImmediate(rosesHolder);
+                Object.DestroyImmediate(sceneryHolder);
             }
         }
     }

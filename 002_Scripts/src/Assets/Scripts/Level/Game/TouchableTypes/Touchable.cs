@@ -29,9 +29,9 @@ namespace Assets.Scripts.Level.Game.TouchableTypes
 
         public bool IsTouching(Vec2 physicsPos, float extraRadiiForTouch)
         {
-            Vec2 distance = m_Anchor.Circle.Position - physicsPos;
+            Vec2 diff = m_Anchor.Circle.Position - physicsPos;
             float touchRadius = Mathf.Max(6.0f, m_Anchor.Circle.Radius + extraRadiiForTouch);
-            if (distance.LengthSquared() <= System.Math.Pow(touchRadius, 2))
+            if (diff.LengthSquared() <= System.Math.Pow(touchRadius, 2))
             {
                 return true;
             }
