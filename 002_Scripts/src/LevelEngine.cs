@@ -101,7 +101,7 @@ public class LevelEngine : IGameEventListener
     if (worldNumber == -1)
     {
       m_NeverComplete = true;
-      levelBytes = LoadLevelBytes("Menus");
+      levelBytes = LoadLevelBytes(WorldData.MAIN_MENU_SCENE_NAME);
     }
     else
     {

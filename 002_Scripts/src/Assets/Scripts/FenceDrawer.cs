@@ -130,9 +130,9 @@ namespace Assets.Scripts
         private static Vec2? GetPositionInPhysicsSystem(Ray ray)
         {
             var pos = new Vector3();
-            if (MyUtilities.RaySphereIntersect(ray.origin + new Vector3(0, 150.0f, 0), ray.direction.normalized, 150.0f, out pos))
+            if (MyUtilities.RaySphereIntersect(ray.origin + new Vector3(0, LevelEngine.WORLD_RADIUS, 0), ray.direction.normalized, LevelEngine.WORLD_RADIUS, out pos))
             {
-                pos.y -= 150.0f;
+                pos.y -= LevelEngine.WORLD_RADIUS;
                 return pos.ToPhysics();
             }
             return null;

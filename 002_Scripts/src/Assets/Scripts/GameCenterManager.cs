@@ -206,7 +206,7 @@ namespace Assets.Scripts
             if (!m_Achievements[achievement])
             {
                 m_Achievements[achievement] = true;
-                PlayerPrefConstants.SetInt("Achievements" + ((int)achievement).ToString("000"), 1);
+                PlayerPrefConstants.SetInt(PlayerPrefConstants.ACHIEVEMENTS + ((int)achievement).ToString("000"), 1);
 
                 if (m_Authenticated && reportToGameCenter)
                 {
@@ -234,7 +234,7 @@ namespace Assets.Scripts
             for (var i = 0; i < ACHIEVEMENT_COUNT; i++)
             {
                 var achievementEnum = (AchievementsEnum)i;
-                var completed = PlayerPrefConstants.GetIntOrDefault("Achievements" + i.ToString("000"), 0) > 0;
+                var completed = PlayerPrefConstants.GetIntOrDefault(PlayerPrefConstants.ACHIEVEMENTS + i.ToString("000"), 0) > 0;
                 m_Achievements.Add(achievementEnum, completed);
             }
         }
@@ -256,7 +256,7 @@ namespace Assets.Scripts
 
         private static void ReportUnreportedScores()
         {
-            var unreportedLeaderboards = PlayerPrefConstants.GetStringOrDefault("ULBS", string.Empty);
+            var unreportedLeaderboards = PlayerPrefConstants.GetStringOrDefault(PlayerPrefConstants.UNREPORTED_LEADERBOARD_SCORES, string.Empty);
             var splits = unreportedLeaderboards.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var split in splits)
             {
@@ -273,7 +273,7 @@ namespace Assets.Scripts
                 }
             }
 
-            PlayerPrefConstants.SetString("ULBS", unreportedLeaderboards);
+            PlayerPrefConstants.SetString(PlayerPrefConstants.UNREPORTED_LEADERBOARD_SCORES, unreportedLeaderboards);
         }
 
         private static void ReportUnreportedScoreCallback(bool result, string leaderboard)
@@ -288,11 +288,11 @@ namespace Assets.Scripts
         {
             lock (m_UnreportedLeaderboardScorePrefsLockObject)
             {
-                var existingUnreportedLeaderboards = PlayerPrefConstants.GetStringOrDefault("ULBS",
+                var existingUnreportedLeaderboards = PlayerPrefConstants.GetStringOrDefault(PlayerPrefConstants.UNREPORTED_LEADERBOARD_SCORES,
                     string.Empty);
                 existingUnreportedLeaderboards = Regex.Replace(existingUnreportedLeaderboards, "\\|" + leaderboard + ":[0-9]*",
                     string.Empty);
-                PlayerPrefConstants.SetString("ULBS", existingUnreportedLeaderboards);
+                PlayerPrefConstants.SetString(PlayerPrefConstants.UNREPORTED_LEADERBOARD_SCORES, existingUnreportedLeaderboards);
             }
         }
 
@@ -324,10 +324,10 @@ namespace Assets.Scripts
             {
                 lock (m_UnreportedLeaderboardScorePrefsLockObject)
                 {
-                    var existingUnreportedLeaderboards = PlayerPrefConstants.GetStringOrDefault("ULBS",
+                    var existingUnreportedLeaderboards = PlayerPrefConstants.GetStringOrDefault(PlayerPrefConstants.UNREPORTED_LEADERBOARD_SCORES,
                         string.Empty);
                     existingUnreportedLeaderboards += "|" + leaderboardEnum + ":" + score;
-                    PlayerPrefConstants.SetString("ULBS", existingUnreportedLeaderboards);
+                    PlayerPrefConstants.SetString(PlayerPrefConstants.UNREPORTED_LEADERBOARD_SCORES, existingUnreportedLeaderboards);
                 }
             }
         }
@@ -343,10 +343,10 @@ namespace Assets.Scripts
             {
                 lock (m_UnreportedLeaderboardScorePrefsLockObject)
                 {
-                    var existingUnreportedLeaderboards = PlayerPrefConstants.GetStringOrDefault("ULBS",
+                    var existingUnreportedLeaderboards = PlayerPrefConstants.GetStringOrDefault(PlayerPrefConstants.UNREPORTED_LEADERBOARD_SCORES,
                         string.Empty);
                     existingUnreportedLeaderboards += "|" + levelName + ":" + time;
-                    PlayerPrefConstants.SetString("ULBS", existingUnreportedLeaderboards);
+                    PlayerPrefConstants.SetString(PlayerPrefConstants.UNREPORTED_LEADERBOARD_SCORES, existingUnreportedLeaderboards);
                 }
             }
         }

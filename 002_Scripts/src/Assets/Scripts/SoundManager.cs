@@ -352,8 +352,8 @@ namespace Assets.Scripts
 
         public static void SetupAudioSources()
         {
-            m_MusicEnabled = PlayerPrefConstants.GetIntOrDefault("MusicEnabled", 1) == 1;
-            m_SfxEnabled = PlayerPrefConstants.GetIntOrDefault("SfxEnabled", 1) == 1;
+            m_MusicEnabled = PlayerPrefConstants.GetIntOrDefault(PlayerPrefConstants.MUSIC_ENABLED, 1) == 1;
+            m_SfxEnabled = PlayerPrefConstants.GetIntOrDefault(PlayerPrefConstants.SFX_ENABLED, 1) == 1;
 
             m_AudioSources.Clear();
             m_PausedGameSounds.Clear();
@@ -485,7 +485,7 @@ namespace Assets.Scripts
 		{
 			m_MusicEnabled = !m_MusicEnabled;
 			SetMusicState();
-			PlayerPrefConstants.SetInt("MusicEnabled", m_MusicEnabled?1:0);
+			PlayerPrefConstants.SetInt(PlayerPrefConstants.MUSIC_ENABLED, m_MusicEnabled?1:0);
 		}
 
 		public static void SetMusicState()
@@ -504,7 +504,7 @@ namespace Assets.Scripts
 		{
 			m_SfxEnabled = !m_SfxEnabled;
 			SetSfxState();
-			PlayerPrefConstants.SetInt("SfxEnabled", m_SfxEnabled?1:0);
+			PlayerPrefConstants.SetInt(PlayerPrefConstants.SFX_ENABLED, m_SfxEnabled?1:0);
 		}
 		
 		public static void SetSfxState()

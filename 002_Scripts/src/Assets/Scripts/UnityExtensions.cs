@@ -78,7 +78,7 @@ namespace Assets.Scripts
    Vector3 v1 = new Vector3(v1World.x, v1World.y, 0);
    Quaternion q1 = Quaternion.Euler(0, angle * Mathf.Rad2Deg, 0);
    Vector3 r1 = q1 * v1;
-   return new Vector3(r1.x, r1.y - 150, -r1.z);
+   return new Vector3(r1.x, r1.y - LevelEngine.WORLD_RADIUS, -r1.z);
   }
 
   public static Vector3 ToWorld2D(this Vec2 physics)
@@ -89,7 +89,7 @@ namespace Assets.Scripts
   private static float WorldToPhysics (Vector2 worldSpace)
   {
    // r = s * o / 2PI. find distance from origin and from this local world space find the physics space distance
-   float angle = Mathf.Atan2(worldSpace.x, worldSpace.y + 150);
+   float angle = Mathf.Atan2(worldSpace.x, worldSpace.y + LevelEngine.WORLD_RADIUS);
    float x = angle / (Mathf.PI * 2.0f);
    float distance = x * 300 * Mathf.PI;
    return distance;
@@ -97,16 +97,16 @@ namespace Assets.Scripts
 
   private static Vector2 PhysicsToWorld (float distance)
   {
-   float o = ((distance / (300 * Mathf.PI)) * (2.0f * Mathf.PI));
-   float x = 150 * Mathf.Sin(o);
-   float y = 150 * Mathf.Cos(o);
+   float o = ((distance / LevelEngine.WORLD_CIRCUMFERENCE) * (2.0f * Mathf.PI));
+   float x = LevelEngine.WORLD_RADIUS * Mathf.Sin(o);
+   float y = LevelEngine.WORLD_RADIUS * Mathf.Cos(o);
    return new Vector2(x, y);
   }
 
   public static Quaternion GameOrientation(this Vector3 pos, float yRot)
   {
-   float z = Mathf.Atan2(pos.x, pos.y + 150) * Mathf.Rad2Deg;
-   float x = Mathf.Atan2(pos.z, pos.y + 150) * Mathf.Rad2Deg;
+   float z = Mathf.Atan2(pos.x, pos.y + LevelEngine.WORLD_RADIUS) * Mathf.Rad2Deg;
+   float x = Mathf.Atan2(pos.z, pos.y + LevelEngine.WORLD_RADIUS) * Mathf.Rad2Deg;
    return Quaternion.Euler(x, 0, 0) * Quaternion.Euler(0, 0, -z) * Quaternion.Euler(0, yRot, 0);
   }
 

@@ -204,7 +204,7 @@ namespace Assets.Scripts
         public static int GetWorldStars(int worldNumber, out int lowestStarCount)
         {
             int totalStars = 0;
-            lowestStarCount = 3;
+            lowestStarCount = STARS_PER_LEVEL;
             for (int ix = 0; ix < GetNumLevels(worldNumber); ix++)
             {
                 int starsEarned = GetStars(worldNumber, ix, 0);
@@ -359,7 +359,7 @@ namespace Assets.Scripts
 
         public static void ResetOtherPrefs()
         {
-            PlayerPrefConstants.SetInt("HasSeenHints", 0);
+            PlayerPrefConstants.SetInt(PlayerPrefConstants.HAS_SEEN_HINTS, 0);
 
             for(int ix=0;ix<GetNumWorlds();ix++)
             {
@@ -395,8 +395,7 @@ namespace Assets.Scripts
 
         public static string GetWorldName(int worldNumber)
         {
-            string s = "World" + (worldNumber + 1).ToString("00");
-            return s;
+            return "World" + (worldNumber + 1).ToString("00");
         }
 
         /// <summary>

@@ -664,7 +664,7 @@ namespace Assets.Scripts.Level.Game
             foreach (MovingObject movingObject in this.m_MovingObjects)
             {
                 Vec2 diff = movingObject.PhysicsData.Position - physicsPos;
-                float checkDist = Mathf.Max(6f, movingObject.PhysicsData.Radius + extraRadiiForTouch);
+                float checkDist = Mathf.Max(FenceDrawer.MIN_TOUCH_AREA, movingObject.PhysicsData.Radius + extraRadiiForTouch);
                 if (diff.LengthSquared() <= Math.Pow(checkDist, 2) && diff.LengthSquared() < smallestSqrDist)
                 {
                     result = movingObject;

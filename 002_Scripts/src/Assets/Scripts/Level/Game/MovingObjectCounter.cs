@@ -7,7 +7,7 @@ namespace Assets.Scripts.Level.Game
 
         public MovingObjectCounter()
         {
-            m_Counts = new int[5];
+            m_Counts = new int[WorldData.MOVING_OBJECT_TYPE_COUNT];
             m_DazedCount = 0;
 
             for (int i = 0; i < m_Counts.Length; ++i)

@@ -50,7 +50,7 @@ namespace Assets.Scripts.Level.Unity
             m_ExplodingCuttingFenceParent = new GameObject("ExplodingFenceParent");
             m_CuttingFenceLineRoot = new GameObject();
             m_CuttingFenceLineRoot.transform.name = "CuttingFenceRoot";
-            m_CuttingFenceLineRoot.transform.position = new Vector3(0, -150f, 0f);
+            m_CuttingFenceLineRoot.transform.position = new Vector3(0, -LevelEngine.WORLD_RADIUS, 0f);
             m_CuttingFenceLineRootTransform = m_CuttingFenceLineRoot.transform;
 
             m_FenceLineRoot = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("FenceLineRoot"), new Vector3(0, 0, 0), new Quaternion());

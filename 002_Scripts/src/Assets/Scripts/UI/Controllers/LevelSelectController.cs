@@ -76,11 +76,11 @@ namespace Assets.Scripts.UI.Controllers
             for (int i = 0; i < m_LevelBoxes.Length; i++)
             {
                 var guiElementCollection = m_LevelBoxes[i];
-                int bTime = WorldData.GetBestTime(m_WorldNumber, i, -1);
+                int bestTime = WorldData.GetBestTime(m_WorldNumber, i, -1);
                 int stars = WorldData.GetStars(m_WorldNumber, i, 0);
                 numOfStars += stars;
 
-                bool levelBeaten = bTime != -1;
+                bool levelBeaten = bestTime != -1;
                 bool levelUnlocked = passedLastCompletedLevel || i == 0;
 
                 LoadLevel loadLevelComponent = guiElementCollection.GuiTextures[0].GetComponent<LoadLevel>();
@@ -120,7 +120,7 @@ namespace Assets.Scripts.UI.Controllers
                         {
                             if (levelBeaten)
                             {
-                                guiText.text = MyUtilities.MinutesAndSecondsString(bTime / 1000);
+                                guiText.text = MyUtilities.MinutesAndSecondsString(bestTime / GameWonController.PARTS_TO_A_SECOND);
                             }
                             else
                             {
@@ -132,7 +132,7 @@ namespace Assets.Scripts.UI.Controllers
                         {
                             if (levelBeaten)
                             {
-                                guiText.text = "." + (((bTime % 1000) / 10).ToString("00"));
+                                guiText.text = "." + (((bestTime % GameWonController.PARTS_TO_A_SECOND) / GameWonController.DIVIDER_FOR_MILLISECOND_DISPLAY).ToString("00"));
                             }
                             else
                             {
@@ -157,8 +157,7 @@ namespace Assets.Scripts.UI.Controllers
                 Transform child = root.transform.GetChild(i);
                 var guiText = child.GetComponent<GUIText>();
                 var guiTexture = child.GetComponent<GUITexture>();
-                Transform childTransform = root.transform.GetChild(i);
-                switch (childTransform.name)
+                switch (child.name)
                 {
                     case "BestTime":
                     case "BestTimeMilliseconds":
@@ -192,7 +191,7 @@ namespace Assets.Scripts.UI.Controllers
                         break;
                     }
                     default:
-                        throw new ArgumentOutOfRangeException("child of level select item not recognized: " + childTransform.name);
+                        throw new ArgumentOutOfRangeException("child of level select item not recognized: " + child.name);
                 }
             }
         }
@@ -209,12 +208,12 @@ namespace Assets.Scripts.UI.Controllers
 
         private void HideHiddenLevels()
         {
-            int viewalbeIndex = 3;
+            int visibleRange = 3;
 
             int currentIndex = m_CurrentIndex;
             for (int i = 0; i < m_LevelBoxes.Length; i++ )
             {
-                if (i < currentIndex - viewalbeIndex || i > currentIndex + viewalbeIndex)
+                if (i < currentIndex - visibleRange || i > currentIndex + visibleRange)
                 {
                     m_LevelBoxes[i].DisableRendering();
                 }
@@ -262,7 +261,6 @@ namespace Assets.Scripts.UI.Controllers
             Transform worldSpecific = m_ScreenHolder.transform.GetChild(0).Find("LevelSelectStarHolder");
 
             GameObject levelItem = baseController.LoadGuiPackage("LevelSelectItem");
-            GUITexture root = levelItem.GetComponent<GUITexture>();
             GUITexture levelBox = levelItem.GetComponent<GUITexture>();
             m_LevelSelectItemWidth = levelBox.pixelInset.width;
             m_LevelSelectItemHeight = levelBox.pixelInset.height;
@@ -286,9 +284,7 @@ namespace Assets.Scripts.UI.Controllers
 
             for (int z = 0; z < WorldData.GetNumLevels(m_WorldNumber); z++)
             {
-                int col = z;
-
-                float xPos = col * (m_LevelSelectItemWidth + m_PerLevelPadding) + xOffsetForLevelHolderCenter;
+                float xPos = z * (m_LevelSelectItemWidth + m_PerLevelPadding) + xOffsetForLevelHolderCenter;
                 float yPos = boxY;
 
                 GameObject levelBoxGameObject = (GameObject)UnityEngine.Object.Instantiate(levelItem);
@@ -478,12 +474,12 @@ namespace Assets.Scripts.UI.Controllers
 
         public static void SetLevelSelectIndex(int worldNumber, int levelNumber)
         {
-            PlayerPrefConstants.SetInt(string.Format("World{0}Index", worldNumber.ToString("00")), levelNumber);
+            PlayerPrefConstants.SetInt(string.Format(PlayerPrefConstants.WORLD_INDEX, worldNumber.ToString("00")), levelNumber);
         }
 
         public static int GetLevelSelectIndex(int worldNumber)
         {
-            return PlayerPrefConstants.GetIntOrDefault(string.Format("World{0}Index", worldNumber.ToString("00")), 0);
+            return PlayerPrefConstants.GetIntOrDefault(string.Format(PlayerPrefConstants.WORLD_INDEX, worldNumber.ToString("00")), 0);
         }
 
         #endregion

@@ -54,18 +54,15 @@ namespace Assets.Scripts.UI.Controllers
             {
                 GuiElementCollection byWorld = m_WorldBoxes[worldIndex];
 
-                int wc;
-                int starsInWorld = WorldData.GetWorldStars(worldIndex, out wc);
+                int lowestStarCount;
+                int starsInWorld = WorldData.GetWorldStars(worldIndex, out lowestStarCount);
                 starsSoFar += starsInWorld;
 
-                bool universallyUnlocked = false;
-                universallyUnlocked = starsSoFar >= WorldData.GetStarsToUnlockWorld(worldIndex);
-                
-                bool unlocked = universallyUnlocked;
+                bool unlocked = starsSoFar >= WorldData.GetStarsToUnlockWorld(worldIndex);
 
-                GoToLevelSelectForWorld gotlsfw = byWorld.GuiTextures[0].GetComponent<GoToLevelSelectForWorld>();
-                gotlsfw.Enabled = unlocked;
-                gotlsfw.WorldNumber = worldIndex;
+                GoToLevelSelectForWorld goToLevelSelect = byWorld.GuiTextures[0].GetComponent<GoToLevelSelectForWorld>();
+                goToLevelSelect.Enabled = unlocked;
+                goToLevelSelect.WorldNumber = worldIndex;
 
                 if (unlocked)
                 {
@@ -103,11 +100,10 @@ namespace Assets.Scripts.UI.Controllers
             guiTextures.Add(root);
             for (int i = 0; i < root.transform.childCount; i++)
             {
-                var t = root.transform.GetChild(i);
-                var text = t.GetComponent<GUIText>();
-                var texture = t.GetComponent<GUITexture>();
-                var transform = root.transform.GetChild(i);
-                switch (transform.name)
+                var child = root.transform.GetChild(i);
+                var text = child.GetComponent<GUIText>();
+                var texture = child.GetComponent<GUITexture>();
+                switch (child.name)
                 {
                     case "StarsToUnlock":
                     case "StarsSoFar":
@@ -121,7 +117,7 @@ namespace Assets.Scripts.UI.Controllers
 
                     default:
                         throw new ArgumentOutOfRangeException("child of world select item not recognized: " +
-                                                              transform.name);
+                                                              child.name);
                 }
             }
         }
@@ -180,7 +176,6 @@ namespace Assets.Scripts.UI.Controllers
             GameObject starHolder = GameObject.Find("WorldSelectStarHolder");
 
             GameObject worldSelectItem = baseController.LoadGuiPackage("WorldSelectItem00");
-            var leftWorld = worldSelectItem.GetComponent<GUITexture>();
             var worldSelectItemGui = worldSelectItem.GetComponent<GUITexture>();
             m_WorldSelectItemWidth = worldSelectItemGui.pixelInset.width;
             m_WorldSelectItemHeight = worldSelectItemGui.pixelInset.height;
@@ -215,14 +210,14 @@ namespace Assets.Scripts.UI.Controllers
                 rect.y = 0;
                 worldSelectItemRoot.pixelInset = rect;
 
-                var gts = new List<GUITexture>();
-                var gxs = new List<GUIText>();
-                var gec = new GuiElementCollection();
-                SetupWorld(m_WorldHolder, worldSelectItemRoot, gec.GuiTextures, gec.GuiTexts);
-                gxs.AddRange(gec.GuiTexts);
-                gts.AddRange(gec.GuiTextures);
-                m_WorldBoxes[i] = gec;
-                foreach (var text in gxs)
+                var guiTextures = new List<GUITexture>();
+                var guiTexts = new List<GUIText>();
+                var worldBox = new GuiElementCollection();
+                SetupWorld(m_WorldHolder, worldSelectItemRoot, worldBox.GuiTextures, worldBox.GuiTexts);
+                guiTexts.AddRange(worldBox.GuiTexts);
+                guiTextures.AddRange(worldBox.GuiTextures);
+                m_WorldBoxes[i] = worldBox;
+                foreach (var text in guiTexts)
                 {
                     var screenElement = text.GetComponent<ScreenElement>();
                     screenElement.SetFinal(targetX + text.pixelOffset.x, targetY + text.pixelOffset.y);
@@ -231,7 +226,7 @@ namespace Assets.Scripts.UI.Controllers
                     text.pixelOffset = new Vector2(screenElement.GetFinalX(), screenElement.GetFinalY());
                 }
 
-                foreach (var texture in gts)
+                foreach (var texture in guiTextures)
                 {
                     var screenElement = texture.GetComponent<ScreenElement>();
                     screenElement.SetFinal(targetX + texture.pixelInset.x, targetY + texture.pixelInset.y);
@@ -240,8 +235,8 @@ namespace Assets.Scripts.UI.Controllers
                     texture.pixelInset = new Rect(screenElement.GetFinalX(), screenElement.GetFinalY(), texture.pixelInset.width, texture.pixelInset.height);
                 }
 
-                baseController.WorldSelectComponents.GuiTextures.AddRange(gts);
-                baseController.WorldSelectComponents.GuiTexts.AddRange(gxs);
+                baseController.WorldSelectComponents.GuiTextures.AddRange(guiTextures);
+                baseController.WorldSelectComponents.GuiTexts.AddRange(guiTexts);
             }
             SetWorldHolderPositionFromCurrentIndex();
             UpdateData();
@@ -369,13 +364,12 @@ namespace Assets.Scripts.UI.Controllers
 
         public static void SetWorldSelectIndex(int worldNumber)
         {
-            PlayerPrefConstants.SetInt("CurrentWorld", worldNumber);
+            PlayerPrefConstants.SetInt(PlayerPrefConstants.CURRENT_WORLD, worldNumber);
         }
 
         public static int GetWorldSelectIndex()
         {
-            int so = PlayerPrefConstants.GetIntOrDefault("CurrentWorld", 0);
-            return so;
+            return PlayerPrefConstants.GetIntOrDefault(PlayerPrefConstants.CURRENT_WORLD, 0);
         }
 
         public void Update(MasterController baseController)

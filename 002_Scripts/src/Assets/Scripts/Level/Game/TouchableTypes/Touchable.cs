@@ -30,7 +30,7 @@ namespace Assets.Scripts.Level.Game.TouchableTypes
         public bool IsTouching(Vec2 physicsPos, float extraRadiiForTouch)
         {
             Vec2 diff = m_Anchor.Circle.Position - physicsPos;
-            float touchRadius = Mathf.Max(6.0f, m_Anchor.Circle.Radius + extraRadiiForTouch);
+            float touchRadius = Mathf.Max(FenceDrawer.MIN_TOUCH_AREA, m_Anchor.Circle.Radius + extraRadiiForTouch);
             if (diff.LengthSquared() <= System.Math.Pow(touchRadius, 2))
             {
                 return true;
