@@ -17,7 +17,7 @@ using Page = MasterController.PageEnum;
 
 namespace Game.Tests
 {
-    // issue 9: a level authored in a scene, exported by LevelEditor, read back and played
+    // a level authored in a scene, exported by LevelEditor, read back and played
     public class LevelExportTests : IDisposable
     {
         private const int World = 0, LevelNumber = 4;

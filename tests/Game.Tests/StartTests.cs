@@ -10,7 +10,7 @@ using static Game.Tests.TestHost;
 
 namespace Game.Tests
 {
-    // the start and the menus (issue 6), each job driven from a fresh boot through the device's commands
+    // the start and the menus, each job driven from a fresh boot through the device's commands
     public class StartTests : IDisposable
     {
         private readonly string m_Prefs = TestHost.Fresh();

@@ -41,10 +41,10 @@ namespace Assets.Scripts
 			return null;
 		}
 
-		public static string MinutesAndSecondsString(this int currentAnimatingSeconds)
+		public static string MinutesAndSecondsString(this int totalSeconds)
 		{
-			int minutes = currentAnimatingSeconds / 60;
-			int seconds = currentAnimatingSeconds % 60;
+			int minutes = totalSeconds / 60;
+			int seconds = totalSeconds % 60;
 
 			if (minutes > 9)
 			{
@@ -139,16 +139,16 @@ namespace Assets.Scripts
 			string fileName = string.Format("{0}/" + filename + ".png", Application.dataPath);
 			RenderTexture originalRenderTexture = new RenderTexture(width, height, 24);
 			camera.targetTexture = originalRenderTexture;
-			Texture2D screenShot2 = new Texture2D(width, height, TextureFormat.RGB24, false);
+			Texture2D screenShot = new Texture2D(width, height, TextureFormat.RGB24, false);
 			camera.Render();
 			RenderTexture.active = originalRenderTexture;
-			screenShot2.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+			screenShot.ReadPixels(new Rect(0, 0, width, height), 0, 0);
 			camera.targetTexture = null;
 			RenderTexture.active = null;
 			Object.Destroy(originalRenderTexture);
-			byte[] bytes2 = screenShot2.EncodeToPNG();
-			Object.Destroy(screenShot2);
-			File.WriteAllBytes(fileName, bytes2);
+			byte[] bytes = screenShot.EncodeToPNG();
+			Object.Destroy(screenShot);
+			File.WriteAllBytes(fileName, bytes);
 		}
 	}
 }

@@ -91,8 +91,7 @@ namespace Assets.Scripts
    // r = s * o / 2PI. find distance from origin and from this local world space find the physics space distance
    float angle = Mathf.Atan2(worldSpace.x, worldSpace.y + LevelEngine.WORLD_RADIUS);
    float x = angle / (Mathf.PI * 2.0f);
-   float distance = x * 300 * Mathf.PI;
-   return distance;
+   return x * 300 * Mathf.PI;
   }
 
   private static Vector2 PhysicsToWorld (float distance)

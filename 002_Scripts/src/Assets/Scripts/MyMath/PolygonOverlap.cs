@@ -7,9 +7,9 @@ namespace Assets.Scripts.MyMath
     {
         private static Vec2 GetEdge(List<Vec2> poly, int edgeIndex)
         {
-            int nextEdge = (edgeIndex + 0) % poly.Count;
-            int currEdge = (edgeIndex + 1) % poly.Count;
-            return poly[currEdge] - poly[nextEdge];
+            int startIndex = edgeIndex % poly.Count;
+            int endIndex = (edgeIndex + 1) % poly.Count;
+            return poly[endIndex] - poly[startIndex];
         }
 
         public static bool Overlap(List<Vec2> poly1, List<Vec2> poly2)

@@ -8,9 +8,9 @@ namespace Assets.Scripts.SimpleCollision
         {
             Vec2 pos2MinusPos1 = circle2.NewPosition - circle1.NewPosition;
 
-            float minDist = (circle1.Radius + circle2.Radius) * (circle1.Radius + circle2.Radius);
+            float minDistSquared = (circle1.Radius + circle2.Radius) * (circle1.Radius + circle2.Radius);
 
-            if (pos2MinusPos1.LengthSquared() < minDist)
+            if (pos2MinusPos1.LengthSquared() < minDistSquared)
             {
                 Vec2 pos2MinusPos1Orig = circle2.Position - circle1.Position;
                 float orgDistance = pos2MinusPos1Orig.Length();
@@ -67,15 +67,15 @@ namespace Assets.Scripts.SimpleCollision
                 }
                 else
                 {
-                    float runningTotal = circle1.Density + circle2.Density;
+                    float totalDensity = circle1.Density + circle2.Density;
 
                     circle1.NewVelocity = circle1.Velocity - circle1DiagonalComponent;
-                    circle1.NewVelocity += circle1DiagonalComponent * ((circle1.Density - circle2.Density) / (runningTotal));
-                    circle1.NewVelocity += circle2DiagonalComponent * ((circle2.Density * 2.0f) / (runningTotal));
+                    circle1.NewVelocity += circle1DiagonalComponent * ((circle1.Density - circle2.Density) / (totalDensity));
+                    circle1.NewVelocity += circle2DiagonalComponent * ((circle2.Density * 2.0f) / (totalDensity));
 
                     circle2.NewVelocity = circle2.Velocity - circle2DiagonalComponent;
-                    circle2.NewVelocity += circle2DiagonalComponent * ((circle2.Density - circle1.Density) / (runningTotal));
-                    circle2.NewVelocity += circle1DiagonalComponent * ((circle1.Density * 2.0f) / (runningTotal));
+                    circle2.NewVelocity += circle2DiagonalComponent * ((circle2.Density - circle1.Density) / (totalDensity));
+                    circle2.NewVelocity += circle1DiagonalComponent * ((circle1.Density * 2.0f) / (totalDensity));
                 }
 
                 //Collision point is the point on the circle.

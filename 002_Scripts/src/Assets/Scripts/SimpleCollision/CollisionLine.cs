@@ -72,11 +72,10 @@ namespace Assets.Scripts.SimpleCollision
         {
             for (int i = 0; i < lineCount; ++i)
             {
-                Vec2 p = point;
                 Vec2 start = lines[i].Start;
                 Vec2 end = lines[i].End;
 
-                float d = (end.X - start.X) * /*cross*/ (p.Y - start.Y) - (end.Y - start.Y) * /*cross*/ (p.X - start.X);
+                float d = (end.X - start.X) * /*cross*/ (point.Y - start.Y) - (end.Y - start.Y) * /*cross*/ (point.X - start.X);
 
                 if (d < 0)
                     return false;

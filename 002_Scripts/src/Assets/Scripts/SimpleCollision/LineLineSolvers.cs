@@ -14,17 +14,17 @@ namespace Assets.Scripts.SimpleCollision
             if (denominator == 0)
                 return false;
 
-            float numerator = Vec2.Cross(line2Start - line1Start, line1Dir);
+            float line2Numerator = Vec2.Cross(line2Start - line1Start, line1Dir);
 
-            if (numerator == 0) //Touching, but not colliding, i.e. lines at T-junction.
+            if (line2Numerator == 0) //Touching, but not colliding, i.e. lines at T-junction.
                 return false;
 
-            float cx = Vec2.Cross(line2Start - line1Start, line2Dir);
-            float ax = numerator / denominator;
-            float bx = cx / denominator;
+            float line1Numerator = Vec2.Cross(line2Start - line1Start, line2Dir);
+            float line2Fraction = line2Numerator / denominator;
+            float line1Fraction = line1Numerator / denominator;
 
-            if (bx >= 0 && bx <= 1.0f &&
-                ax >= 0 && ax <= 1.0f)
+            if (line1Fraction >= 0 && line1Fraction <= 1.0f &&
+                line2Fraction >= 0 && line2Fraction <= 1.0f)
                 return true;
 
             return false;
@@ -43,22 +43,22 @@ namespace Assets.Scripts.SimpleCollision
                 return false;
             }
 
-            float numerator = Vec2.Cross(line2Start - line1Start, line1Dir);
+            float line2Numerator = Vec2.Cross(line2Start - line1Start, line1Dir);
 
-            if (numerator == 0)
+            if (line2Numerator == 0)
             {
                 line1Intersection = new Vec2(0, 0);
                 return false;
             }
 
-            float cx = Vec2.Cross(line2Start - line1Start, line2Dir);
-            float ax = numerator / denominator;
-            float bx = cx / denominator;
+            float line1Numerator = Vec2.Cross(line2Start - line1Start, line2Dir);
+            float line2Fraction = line2Numerator / denominator;
+            float line1Fraction = line1Numerator / denominator;
 
-            if (bx >= 0 && bx <= 1.0f &&
-                ax >= 0 && ax <= 1.0f)
+            if (line1Fraction >= 0 && line1Fraction <= 1.0f &&
+                line2Fraction >= 0 && line2Fraction <= 1.0f)
             {
-                line1Intersection = line1Start + (line1Dir * bx);
+                line1Intersection = line1Start + (line1Dir * line1Fraction);
                 return true;
             }
 

@@ -33,7 +33,7 @@ namespace Assets.Scripts.UI
 
         public void Update(float delta)
         {
-            var animatedThisFrame = new List<AnimateThis>();
+            var arrivedThisFrame = new List<AnimateThis>();
             foreach (var ani in m_AnimateList.ToArray())
             {
                 var newPos = new Vector2(Move(ani.Targetx, ani.Currentx, ani.Speed, delta), Move(ani.Targety, ani.Currenty, ani.Speed, delta));
@@ -41,14 +41,14 @@ namespace Assets.Scripts.UI
                 var arrived = Arrived(ani.Targetx, ani.Targety, newPos.x, newPos.y);
                 if (arrived)
                 {
-                    animatedThisFrame.Add(ani);
+                    arrivedThisFrame.Add(ani);
                     ani.OnComplete();
                 }
 
                 ani.Speed += ani.Acceleration * delta;
             }
 
-            foreach (var ani in animatedThisFrame)
+            foreach (var ani in arrivedThisFrame)
             {
                 m_AnimateList.Remove(ani);
             }
@@ -256,12 +256,12 @@ namespace Assets.Scripts.UI
                 }
             }
 
-            public override void SetPosition(Vector2 newPos2)
+            public override void SetPosition(Vector2 newPos)
             {
-                var newPos = m_GameObject.transform.position;
-                newPos.x = newPos2.x;
-                newPos.z = newPos2.y;
-                m_GameObject.transform.position = newPos;
+                var position = m_GameObject.transform.position;
+                position.x = newPos.x;
+                position.z = newPos.y;
+                m_GameObject.transform.position = position;
             }
 
             public override void OnComplete()

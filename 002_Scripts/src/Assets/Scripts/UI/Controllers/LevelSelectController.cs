@@ -413,7 +413,7 @@ namespace Assets.Scripts.UI.Controllers
 
         public void OnMouseDragStart(MasterController baseController)
         {
-            iTween.Stop(m_LevelHolder.gameObject);
+            iTween.Stop(m_LevelHolder);
         }
 
         public void OnMouseDragStop(MasterController baseController)
@@ -459,7 +459,7 @@ namespace Assets.Scripts.UI.Controllers
             SetCurrentIndex(adjustment);
 
             float xPos = -m_CurrentIndex * 0.5f;
-            iTween.MoveTo(m_LevelHolder.gameObject, iTween.Hash(
+            iTween.MoveTo(m_LevelHolder, iTween.Hash(
                 "position", new Vector3(xPos, 0, 0),
                 "onComplete", "OnNewLevelSelected",
                 "onCompleteTarget", baseController.gameObject,

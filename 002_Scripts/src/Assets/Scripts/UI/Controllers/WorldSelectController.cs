@@ -161,8 +161,8 @@ namespace Assets.Scripts.UI.Controllers
 
         public void OnLoad(MasterController baseController)
         {
-            m_WorldBoxes = new GuiElementCollection[WorldData.GetNumWorlds() + 1];
-            m_MaxIndex = WorldData.GetNumWorlds() + 1;
+            m_WorldBoxes = new GuiElementCollection[NumberWorldSelectItems];
+            m_MaxIndex = NumberWorldSelectItems;
 
             for (int i = 0; i < AVERAGE_VELOCITY_FRAMES; i++)
             {
@@ -197,7 +197,7 @@ namespace Assets.Scripts.UI.Controllers
             float startPos = (Screen.width/2) - (m_WorldSelectItemWidth/2);
                 
             UnityEngine.Object.Destroy(worldSelectItem);
-            for (int i = 0; i < WorldData.GetNumWorlds() + 1; i++)
+            for (int i = 0; i < NumberWorldSelectItems; i++)
             {
                 float targetX = (i*(m_WorldSelectItemWidth + m_PerWorldPadding)) + startPos;
                 float targetY = ypos;
