@@ -76,18 +76,18 @@ namespace Assets.Scripts.UI
             int offScreenCalc = goRight ? Screen.width : -Screen.width;
             foreach (GUIText text in m_GuiTexts)
             {
-                var geTexts = text.GetComponent<ScreenElement>();
-                geTexts.SetFinal(text.pixelOffset.x, geTexts.GetFinalY());
-                geTexts.SetStart(geTexts.GetFinalX() + offScreenCalc, geTexts.GetStartY());
-                geTexts.SetEnd(geTexts.GetFinalX() + offScreenCalc, geTexts.GetEndY());
+                var screenElement = text.GetComponent<ScreenElement>();
+                screenElement.SetFinal(text.pixelOffset.x, screenElement.GetFinalY());
+                screenElement.SetStart(screenElement.GetFinalX() + offScreenCalc, screenElement.GetStartY());
+                screenElement.SetEnd(screenElement.GetFinalX() + offScreenCalc, screenElement.GetEndY());
             }
 
             foreach (GUITexture texture in m_GuiTextures)
             {
-                var geTexts = texture.GetComponent<ScreenElement>();
-                geTexts.SetFinal(texture.pixelInset.x, geTexts.GetFinalY());
-                geTexts.SetStart(geTexts.GetFinalX() + offScreenCalc, geTexts.GetStartY());
-                geTexts.SetEnd(geTexts.GetFinalX() + offScreenCalc, geTexts.GetEndY());
+                var screenElement = texture.GetComponent<ScreenElement>();
+                screenElement.SetFinal(texture.pixelInset.x, screenElement.GetFinalY());
+                screenElement.SetStart(screenElement.GetFinalX() + offScreenCalc, screenElement.GetStartY());
+                screenElement.SetEnd(screenElement.GetFinalX() + offScreenCalc, screenElement.GetEndY());
             }
         }
     }

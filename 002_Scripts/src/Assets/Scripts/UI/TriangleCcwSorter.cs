@@ -28,10 +28,10 @@ namespace Assets.Scripts.UI
    if (a.X - m_Centre.X == 0 && b.X - m_Centre.X == 0)
     return a.Y.CompareTo(b.Y);
 
-   float theta = (a.X - m_Centre.X) * (b.Y - m_Centre.Y) - (b.X - m_Centre.X) * (a.Y - m_Centre.Y);
-   if (theta < 0)
+   float cross = (a.X - m_Centre.X) * (b.Y - m_Centre.Y) - (b.X - m_Centre.X) * (a.Y - m_Centre.Y);
+   if (cross < 0)
     return 1;
-   if (theta > 0)
+   if (cross > 0)
     return -1;
 
    float dista = (a.X - m_Centre.X) * (a.X - m_Centre.X) + (a.Y - m_Centre.Y) * (a.Y - m_Centre.Y);
