@@ -182,7 +182,7 @@ namespace Assets.Scripts.Level.Game
             while (EqualWithTolerance(polygon[start].Y, point.Y, 0.001f))
             {
                 start++;
-                if (start >= polygon.Count - 1) // than the point is outside the polygon, it's on one of the polygon.
+                if (start >= polygon.Count - 1) // than the point is outside the polygon, it's on one of the lines.
                     return false;
             }
 
